@@ -1,0 +1,49 @@
+using FreshMvvm;
+using alvaza.Helpers;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+
+namespace alvaza.Pages
+{
+    public class BasePage : ContentPage
+    {
+        public BasePage()
+        {
+			NavigationPage.SetBackButtonTitle(this, "");
+			BackgroundColor = Color.White;
+        }
+
+		protected override void OnAppearing()
+		{
+            base.OnAppearing();
+
+            // Untitled pages show the logo in the navigation bar instead of text.
+            if (string.IsNullOrEmpty(Title))
+            {
+	            NavigationPage.SetTitleView(this, new Image { Source = "navlogo.png", Margin = 10 });
+            }
+
+
+            // Pages without a FreshMvvm page model get no close button.
+            var pageModel = BindingContext as FreshBasePageModel;
+            if (pageModel == null)
+                return;
+
+		     	// The close button is only added to modal pages with a previous stack and more
+		     	// than two toolbar items.
+		     	if (pageModel.IsModalAndHasPreviousNavigationStack() && ToolbarItems.Count > 2)
+		     	{
+                var closeButton = new ToolbarItem("Close Modal", "", () => {
+                    pageModel.CoreMethods.PopModalNavigationService();
+                }, ToolbarItemOrder.Default, 0);
+					ToolbarItems.Add(closeButton);
+				}
+
+
+		}
+
+
+
+    }
+}
