@@ -1,10 +1,8 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Android;
 using Android.App;
 using Android.Runtime;
-using Android.Widget;
 using Xamarin.Essentials;
 
 

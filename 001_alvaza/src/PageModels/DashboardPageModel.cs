@@ -280,7 +280,7 @@ namespace alvaza.PageModels
                 if (selfProfile.Orientation != null)
                 {
                     //Use gender to split results
-                    if (selfProfile.Orientation.Value == Orientation.Homosexual)
+                    if (selfProfile.Orientation.Value == Orientation.Gay)
                     {
                         if (selfProfile.Gender != null && selfProfile.Gender.Value == Gender.Male)
                             nearbyUsersList = nearbyUsersList.Where(u => u.User.Gender == Gender.Male).ToList();

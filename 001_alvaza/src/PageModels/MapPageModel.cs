@@ -20,6 +20,7 @@ using Xamarin.Forms.Maps;
 
 namespace alvaza.PageModels
 {
+    using Horoscope = alvaza.Models.Horoscope;
     public class MapPageModel : BasePageModel
     {
         ReactiveCommand<Unit, Unit> openSettingsCommand;

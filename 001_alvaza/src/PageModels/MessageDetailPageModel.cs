@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
@@ -196,9 +197,9 @@ namespace alvaza.PageModels
                 }
 
                 roomId = room.Id;
-                // The command is started without being awaited, so Init goes on to the tip alert
+                // Subscribe starts the command without awaiting it, so Init goes on to the tip alert
                 // while messages are still loading.
-                ReactiveCommand.CreateFromTask<string>(LoadMessages).Execute(roomId);
+                ReactiveCommand.CreateFromTask<string>(LoadMessages).Execute(roomId).Subscribe();
             }
 
             else if (initData is UserProfile profile)
@@ -216,7 +217,7 @@ namespace alvaza.PageModels
 
                 // Execute() without an argument passes null for roomId, which sends LoadMessages
                 // down the by-user path for both messages and the block check.
-                ReactiveCommand.CreateFromTask<string>(LoadMessages).Execute();
+                ReactiveCommand.CreateFromTask<string>(LoadMessages).Execute().Subscribe();
             }
 
             // The tip is stored as shown only after the alert is dismissed, so it appears once per

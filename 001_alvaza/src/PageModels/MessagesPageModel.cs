@@ -13,7 +13,6 @@ using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using DynamicData;
 using FreshMvvm;
-using alvaza.Popups;
 
 namespace alvaza.PageModels
 {

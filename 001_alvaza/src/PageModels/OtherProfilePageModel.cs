@@ -7,7 +7,6 @@ using FreshMvvm;
 using alvaza.Models;
 using alvaza.Services;
 using alvaza.Models.Requests;
-using alvaza.Popups;
 
 namespace alvaza.PageModels
 {

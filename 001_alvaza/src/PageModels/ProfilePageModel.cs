@@ -1,4 +1,3 @@
-using alvaza.Constants;
 using alvaza.Models;
 using alvaza.Services;
 using ReactiveUI;

@@ -2,7 +2,6 @@ using FreshMvvm;
 using alvaza.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace alvaza.Pages
 {

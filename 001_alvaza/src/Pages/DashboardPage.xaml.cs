@@ -1,5 +1,4 @@
 using alvaza.Helpers;
-using alvaza.Responses;
 using alvaza.Services;
 using alvaza.ViewModels;
 using Xamarin.Essentials;

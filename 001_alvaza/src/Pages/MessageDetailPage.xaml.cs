@@ -1,7 +1,5 @@
 using alvaza.Helpers;
 using alvaza.Interfaces;
-using alvaza.Pages.Popups;
-using alvaza.PopupPages;
 using alvaza.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using alvaza.Behaviors;
 using alvaza.Pages;
 using Plugin.CloudFirestore;
 using Plugin.MaterialDesignControls;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -7,6 +7,7 @@ using Xamarin.Forms;
 
 namespace alvaza.ViewModels
 {
+    using Horoscope = alvaza.Models.Horoscope;
     /// <summary>
     /// View model behind the zodiac filter screen. It holds one Horoscope object per sign and a
     /// matching selected flag. All twelve flags start true, so the published list starts with all

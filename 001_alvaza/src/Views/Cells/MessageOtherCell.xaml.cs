@@ -1,4 +1,3 @@
-using alvaza.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
