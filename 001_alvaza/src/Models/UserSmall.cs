@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using DynamicData;
@@ -20,8 +21,11 @@ namespace alvaza.Models
     /// the stored fields.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class UserSmall
+    public class UserSmall : INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
         public string UserId { get; set; }
 
         public string FirstName { get; set; }

@@ -23,6 +23,14 @@ namespace alvaza.PageModels
     {
         private readonly FreshMvvmReactiveObject reactiveObject = new FreshMvvmReactiveObject();
         private bool pageIsVisible;
+
+        public BasePageModel()
+        {
+            // ReactiveUI routes RaiseAndSetIfChanged back to this object only once subscribed.
+            this.SubscribePropertyChangingEvents();
+            this.SubscribePropertyChangedEvents();
+        }
+
         /// <summary>
         /// Keeps PageIsVisible true only between the page appearing and disappearing, so derived
         /// models can react to visibility.

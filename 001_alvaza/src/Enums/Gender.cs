@@ -1,0 +1,11 @@
+namespace alvaza.Enums
+{
+    /// <summary>
+    /// The names are the strings stored, sent and shown.
+    /// </summary>
+    public enum Gender
+    {
+        Male,
+        Female
+    }
+}

@@ -1,0 +1,13 @@
+namespace alvaza.Enums
+{
+    public enum GenderAndOrientationFilters
+    {
+        Male,
+        Female,
+        AllGenders,
+        Straight,
+        Gay,
+        Bi,
+        AllOrientations
+    }
+}

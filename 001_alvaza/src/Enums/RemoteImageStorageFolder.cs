@@ -1,0 +1,8 @@
+namespace alvaza.Enums
+{
+    public enum RemoteImageStorageFolder
+    {
+        Avatar,
+        PhotoGallery
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Xamarin.Android's Android.Content.PM.ScreenOrientation (android:screenOrientation).
+namespace Android.Content.PM
+{
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1,
+    }
+}

@@ -1,0 +1,189 @@
+// Stand-in for Firestore's value model: the field value types a document can hold, their copies
+// and their ordering.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Plugin.CloudFirestore;
+
+namespace Firebase.Backend
+{
+    internal static class Values
+    {
+        /// <summary>
+        /// The stored form of a value: integers become long, other numbers double, dates
+        /// Timestamp, lists List&lt;object&gt; and maps Dictionary&lt;string, object&gt;, all copied.
+        /// </summary>
+        internal static object Normalize(object value)
+        {
+            switch (value)
+            {
+                case null:
+                case string _:
+                case bool _:
+                case long _:
+                case double _:
+                case Timestamp _:
+                case GeoPoint _:
+                    return value;
+                case int i: return (long)i;
+                case short s: return (long)s;
+                case byte b: return (long)b;
+                case sbyte sb: return (long)sb;
+                case ushort us: return (long)us;
+                case uint ui: return (long)ui;
+                case ulong ul when ul <= long.MaxValue: return (long)ul;
+                case float f: return (double)f;
+                case decimal d: return (double)d;
+                case DateTime dt: return new Timestamp(dt);
+                case DateTimeOffset dto: return new Timestamp(dto.UtcDateTime);
+                case IDictionary<string, object> map:
+                    return map.ToDictionary(kv => kv.Key, kv => Normalize(kv.Value));
+                case IDictionary map:
+                {
+                    var result = new Dictionary<string, object>();
+                    foreach (DictionaryEntry entry in map)
+                    {
+                        if (!(entry.Key is string key))
+                            throw new ArgumentException("Map keys must be strings.");
+                        result[key] = Normalize(entry.Value);
+                    }
+                    return result;
+                }
+                case IEnumerable list:
+                    return list.Cast<object>().Select(Normalize).ToList();
+                default:
+                    throw new ArgumentException($"Unsupported field value type: {value.GetType().FullName}");
+            }
+        }
+
+        internal static Dictionary<string, object> NormalizeMap(IDictionary<string, object> map)
+        {
+            if (map == null)
+                throw new ArgumentNullException(nameof(map));
+            return (Dictionary<string, object>)Normalize(map);
+        }
+
+        /// <summary>
+        /// A deep copy of a stored value, so that readers never share lists or maps with the store.
+        /// </summary>
+        internal static object Copy(object value)
+        {
+            switch (value)
+            {
+                case Dictionary<string, object> map:
+                    return map.ToDictionary(kv => kv.Key, kv => Copy(kv.Value));
+                case List<object> list:
+                    return list.Select(Copy).ToList();
+                default:
+                    return value;
+            }
+        }
+
+        internal static Dictionary<string, object> CopyMap(Dictionary<string, object> map) =>
+            map == null ? null : (Dictionary<string, object>)Copy(map);
+
+        /// <summary>
+        /// Reads a field by name; a dotted name reads into nested maps.
+        /// </summary>
+        internal static bool TryGetField(IDictionary<string, object> data, string field, out object value)
+        {
+            value = null;
+            if (data == null)
+                return false;
+            if (data.TryGetValue(field, out value))
+                return true;
+
+            object current = data;
+            foreach (var part in field.Split('.'))
+            {
+                if (!(current is IDictionary<string, object> map) || !map.TryGetValue(part, out current))
+                {
+                    value = null;
+                    return false;
+                }
+            }
+            value = current;
+            return true;
+        }
+
+        private static int TypeRank(object value)
+        {
+            switch (value)
+            {
+                case null: return 0;
+                case bool _: return 1;
+                case long _:
+                case double _: return 2;
+                case Timestamp _: return 3;
+                case string _: return 4;
+                case GeoPoint _: return 5;
+                case List<object> _: return 6;
+                default: return 7;
+            }
+        }
+
+        /// <summary>
+        /// Firestore's ordering: by type first (null, bool, number, timestamp, string, geo point,
+        /// array, map), then by value.
+        /// </summary>
+        internal static int Compare(object left, object right)
+        {
+            var rankCompare = TypeRank(left).CompareTo(TypeRank(right));
+            if (rankCompare != 0)
+                return rankCompare;
+
+            switch (left)
+            {
+                case null:
+                    return 0;
+                case bool b:
+                    return b.CompareTo((bool)right);
+                case long l when right is long r:
+                    return l.CompareTo(r);
+                case long _:
+                case double _:
+                    return Convert.ToDouble(left).CompareTo(Convert.ToDouble(right));
+                case Timestamp t:
+                    return t.CompareTo((Timestamp)right);
+                case string s:
+                    return string.CompareOrdinal(s, (string)right);
+                case GeoPoint g:
+                {
+                    var other = (GeoPoint)right;
+                    var latitude = g.Latitude.CompareTo(other.Latitude);
+                    return latitude != 0 ? latitude : g.Longitude.CompareTo(other.Longitude);
+                }
+                case List<object> list:
+                {
+                    var other = (List<object>)right;
+                    for (var i = 0; i < Math.Min(list.Count, other.Count); i++)
+                    {
+                        var item = Compare(list[i], other[i]);
+                        if (item != 0)
+                            return item;
+                    }
+                    return list.Count.CompareTo(other.Count);
+                }
+                case Dictionary<string, object> map:
+                {
+                    var other = (Dictionary<string, object>)right;
+                    var leftKeys = map.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList();
+                    var rightKeys = other.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList();
+                    for (var i = 0; i < Math.Min(leftKeys.Count, rightKeys.Count); i++)
+                    {
+                        var key = string.CompareOrdinal(leftKeys[i], rightKeys[i]);
+                        if (key != 0)
+                            return key;
+                        var item = Compare(map[leftKeys[i]], other[rightKeys[i]]);
+                        if (item != 0)
+                            return item;
+                    }
+                    return leftKeys.Count.CompareTo(rightKeys.Count);
+                }
+                default:
+                    return 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for Xamarin.Forms.Maps' Position: a point on the earth in degrees.
+using System;
+
+namespace Xamarin.Forms.Maps
+{
+    public struct Position : IEquatable<Position>
+    {
+        public Position(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+
+        public bool Equals(Position other) => Latitude.Equals(other.Latitude) && Longitude.Equals(other.Longitude);
+
+        public override bool Equals(object obj) => obj is Position other && Equals(other);
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return (Latitude.GetHashCode() * 397) ^ Longitude.GetHashCode();
+            }
+        }
+
+        public static bool operator ==(Position left, Position right) => left.Equals(right);
+
+        public static bool operator !=(Position left, Position right) => !left.Equals(right);
+
+        public override string ToString() => $"{Latitude}, {Longitude}";
+    }
+}
