@@ -178,6 +178,9 @@ namespace AndroidDevice
                     platform.Refresh();
                     ShowMaps(platform.ShownPage);
                 };
+                // A new phone runs a new app process: nothing the last one attached to the push
+                // plugin survives.
+                (CrossFirebasePushNotification.Current as FirebasePushNotificationManager)?.ClearHandlers();
                 Attach();
             }
 

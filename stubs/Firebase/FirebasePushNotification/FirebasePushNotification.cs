@@ -104,6 +104,18 @@ namespace Plugin.FirebasePushNotification
             OnNotificationOpened?.Invoke(this, new FirebasePushNotificationResponseEventArgs(data));
         }
 
+        /// <summary>
+        /// The app's process ends (a phone starts afresh): the handlers its objects attached go
+        /// with it; the token and what was received stay.
+        /// </summary>
+        public void ClearHandlers()
+        {
+            OnTokenRefresh = null;
+            OnNotificationReceived = null;
+            OnNotificationOpened = null;
+            OnNotificationError = null;
+        }
+
         private string EnsureToken()
         {
             string token;
