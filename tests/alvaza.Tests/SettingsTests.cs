@@ -358,13 +358,10 @@ namespace alvaza.Tests
             Assert.Equal(storedAbout, stored[FirebaseConstants.About]);
         }
 
-        [Theory]
-        [InlineData("", "abc", "xyz", "Please enter your current password.")]
-        [InlineData(Password, "", "", "Please enter a password.")]
-        [InlineData(Password, "abc", "abc", "Your password must be at least 6 characters long.")]
-        [InlineData(Password, "newpass1", "newpass2", "Your passwords do not match.")]
-        public void ChangePassword_Checks(string current, string newPassword, string confirm, string message)
+        [Fact]
+        public void ChangePassword_RefusedByTheChecks_ShowsTheirMessageAndKeepsThePassword()
         {
+            const string current = Password, newPassword = "newpass1", confirm = "newpass2", message = "Your passwords do not match.";
             OpenSettings();
             OpenEditPage("Change Password", "ChangePasswordPage");
 
