@@ -11,10 +11,12 @@ namespace Firebase.Backend
     internal static class Values
     {
         /// <summary>
-        /// The stored form of a value: integers become long, other numbers double, dates
-        /// Timestamp, lists List&lt;object&gt; and maps Dictionary&lt;string, object&gt;, all copied.
+        /// The stored form of a value: integers become long, other numbers double, lists
+        /// List&lt;object&gt; and maps Dictionary&lt;string, object&gt;, all copied. With storeTypes,
+        /// dates become Timestamp and Timestamps and GeoPoints stay; without it (the callable
+        /// protocol's JSON shapes) they are refused.
         /// </summary>
-        internal static object Normalize(object value)
+        internal static object Normalize(object value, bool storeTypes = true)
         {
             switch (value)
             {
@@ -23,37 +25,19 @@ namespace Firebase.Backend
                 case bool _:
                 case long _:
                 case double _:
-                case Timestamp _:
-                case GeoPoint _:
+                case Timestamp _ when storeTypes:
+                case GeoPoint _ when storeTypes:
                     return value;
                 case int i: return (long)i;
-                case short s: return (long)s;
-                case byte b: return (long)b;
-                case sbyte sb: return (long)sb;
-                case ushort us: return (long)us;
-                case uint ui: return (long)ui;
-                case ulong ul when ul <= long.MaxValue: return (long)ul;
                 case float f: return (double)f;
-                case decimal d: return (double)d;
-                case DateTime dt: return new Timestamp(dt);
-                case DateTimeOffset dto: return new Timestamp(dto.UtcDateTime);
+                case DateTime dt when storeTypes: return new Timestamp(dt);
+                case DateTimeOffset dto when storeTypes: return new Timestamp(dto.UtcDateTime);
                 case IDictionary<string, object> map:
-                    return map.ToDictionary(kv => kv.Key, kv => Normalize(kv.Value));
-                case IDictionary map:
-                {
-                    var result = new Dictionary<string, object>();
-                    foreach (DictionaryEntry entry in map)
-                    {
-                        if (!(entry.Key is string key))
-                            throw new ArgumentException("Map keys must be strings.");
-                        result[key] = Normalize(entry.Value);
-                    }
-                    return result;
-                }
+                    return map.ToDictionary(kv => kv.Key, kv => Normalize(kv.Value, storeTypes));
                 case IEnumerable list:
-                    return list.Cast<object>().Select(Normalize).ToList();
+                    return list.Cast<object>().Select(item => Normalize(item, storeTypes)).ToList();
                 default:
-                    throw new ArgumentException($"Unsupported field value type: {value.GetType().FullName}");
+                    throw new ArgumentException($"Unsupported value type: {value.GetType().FullName}");
             }
         }
 

@@ -79,7 +79,7 @@ namespace Firebase.Server
             object input;
             try
             {
-                input = JsonValues.Normalize(data);
+                input = Values.Normalize(data, storeTypes: false);
             }
             catch (ArgumentException ex)
             {
@@ -110,7 +110,7 @@ namespace Firebase.Server
             foreach (var notification in call.Notifications)
                 notification();
 
-            return JsonValues.Normalize(result);
+            return Values.Normalize(result, storeTypes: false);
         }
 
         private sealed class Call
@@ -536,51 +536,5 @@ namespace Firebase.Server
         }
 
         #endregion
-    }
-
-    /// <summary>
-    /// The callable protocol's value shapes: Dictionary&lt;string, object&gt;, List&lt;object&gt;,
-    /// string, long, double, bool and null; anything else is refused.
-    /// </summary>
-    internal static class JsonValues
-    {
-        internal static object Normalize(object value)
-        {
-            switch (value)
-            {
-                case null:
-                case string _:
-                case bool _:
-                case long _:
-                case double _:
-                    return value;
-                case int i: return (long)i;
-                case short s: return (long)s;
-                case byte b: return (long)b;
-                case sbyte sb: return (long)sb;
-                case ushort us: return (long)us;
-                case uint ui: return (long)ui;
-                case ulong ul when ul <= long.MaxValue: return (long)ul;
-                case float f: return (double)f;
-                case decimal d: return (double)d;
-                case IDictionary<string, object> map:
-                    return map.ToDictionary(kv => kv.Key, kv => Normalize(kv.Value));
-                case IDictionary map:
-                {
-                    var result = new Dictionary<string, object>();
-                    foreach (DictionaryEntry entry in map)
-                    {
-                        if (!(entry.Key is string key))
-                            throw new ArgumentException("Object keys must be strings.");
-                        result[key] = Normalize(entry.Value);
-                    }
-                    return result;
-                }
-                case IEnumerable list:
-                    return list.Cast<object>().Select(Normalize).ToList();
-                default:
-                    throw new ArgumentException($"Unsupported type in function data: {value.GetType().FullName}");
-            }
-        }
     }
 }
