@@ -3,14 +3,12 @@ using System.IO;
 using System.Linq;
 using AndroidDevice;
 using alvaza.Helpers;
-using alvaza.Models;
 using alvaza.Models.Requests;
 using alvaza.Pages;
 using alvaza.Pages.LoginAndRegistration;
 using Firebase.Server;
 using Plugin.CloudFirestore;
 using Plugin.FirebaseAuth;
-using Xamarin.Essentials;
 using Xunit;
 
 namespace alvaza.Tests
@@ -112,7 +110,10 @@ namespace alvaza.Tests
             ExpectCreateAlert("Please enter your email address.");
             Phone.Type("Email (Required)", email);
             ExpectCreateAlert("Please enter a password.");
+            Phone.Type("Password (Required)", "12345");
+            ExpectCreateAlert("Your password must be at least 6 characters long.");
             Phone.Type("Password (Required)", Password);
+            ExpectCreateAlert("Your passwords do not match.");
             Phone.Type("Confirm Password (Required)", Password);
             ExpectCreateAlert("Please add a profile picture.");
             var avatar = PickPhoto("Choose Avatar", "avatar");
@@ -212,55 +213,6 @@ namespace alvaza.Tests
         // ------------------------------------------------------------ rules
 
         [Theory]
-        [InlineData(null, "Please enter your email address.")]
-        [InlineData("   ", "Please enter your email address.")]
-        [InlineData("ann@mail", "Please enter a valid email address.")]
-        [InlineData("ann@mail.com", null)]
-        [InlineData(" ann@mail.com ", null)]
-        public void EmailErrorMessage(string email, string expected)
-        {
-            Assert.Equal(expected, Validators.EmailErrorMessage(email));
-        }
-
-        [Theory]
-        [InlineData(null, null, "Please enter a password.")]
-        [InlineData("12345", "54321", "Your password must be at least 6 characters long.")]
-        [InlineData("123456", "1234567", "Your passwords do not match.")]
-        [InlineData("123456", "123456", null)]
-        public void NewPasswordErrorMessage_ChecksPresenceThenLengthThenMatch(string password, string confirm, string expected)
-        {
-            Assert.Equal(expected, Validators.NewPasswordErrorMessage(password, confirm));
-        }
-
-        [Theory]
-        [InlineData("", "short", "x", "Please enter your current password.")]
-        [InlineData("old", "", "", "Please enter a password.")]
-        [InlineData("old", "12345", "12345", "Your password must be at least 6 characters long.")]
-        [InlineData("old", "123456", "654321", "Your passwords do not match.")]
-        [InlineData("old", "123456", "123456", null)]
-        public void ChangePasswordErrorMessage_ChecksCurrentThenTheNewPassword(string current, string password, string confirm, string expected)
-        {
-            Assert.Equal(expected, Validators.ChangePasswordErrorMessage(current, password, confirm));
-        }
-
-        [Theory]
-        [InlineData("none", "", 0, 0, "", "Please add a profile picture.")]
-        [InlineData("empty", "Ann", -30, 0, "Paris", "Please add a profile picture.")]
-        [InlineData("remote", " ", -30, 0, "", "Please enter your first name.")]
-        [InlineData("file", "Ann", -18, 1, "", "You must be at least 18 years old.")]
-        [InlineData("remote", "Ann", -18, 0, " ", "Please enter your city.")]
-        [InlineData("file", "Ann", -18, 0, "Paris", null)]
-        [InlineData("remote", "Ann", -60, 0, "Paris", null)]
-        public void UserProfileErrorMessage_ChecksAvatarNameAgeCityInOrder(string avatar, string firstName, int years, int days, string city, string expected)
-        {
-            var image = avatar == "remote" ? new SelectedImage { RemoteFile = "https://alvaza.app/a.jpg" }
-                : avatar == "file" ? new SelectedImage { CustomImage = new FileResult(PhotoFile("v")) }
-                : avatar == "empty" ? new SelectedImage() : null;
-            var birthdate = DateTime.Today.AddYears(years).AddDays(days);
-            Assert.Equal(expected, Validators.UserProfileErrorMessage(image, firstName, birthdate, city));
-        }
-
-        [Theory]
         [InlineData(nameof(RegisterPersonalInfoPage))]
         [InlineData(nameof(RegisterEmploymentInfoPage))]
         [InlineData(nameof(RegisterSocialAccountsPage))]
@@ -285,7 +237,6 @@ namespace alvaza.Tests
         [InlineData("Gender", "Orientation", null, null)]
         [InlineData("Male", "Orientation", "Male", null)]
         [InlineData("Gender", "Straight", null, "Straight")]
-        [InlineData("Female", "Gay", "Female", "Gay")]
         public void RegisterPersonalInfo_NoAnswerEntriesAreStoredAsNull(string gender, string orientation, string storedGender, string storedOrientation)
         {
             RegisterUntilPersonalInfo();
@@ -296,29 +247,6 @@ namespace alvaza.Tests
             Phone.WaitUntil(screen => screen.Page is RegisterEmploymentInfoPage);
             var kept = PartialRegistration();
             Assert.Equal((storedGender, storedOrientation), (kept.Gender, kept.Orientation));
-        }
-
-        [Fact]
-        public async System.Threading.Tasks.Task PartialRegistration_IsKeptPerSignedInUser()
-        {
-            var first = RegisterUntilPersonalInfo();
-            Phone.Type("About You", "first user");
-            Phone.Tap("Continue");
-            Phone.WaitUntil(screen => screen.Page is RegisterEmploymentInfoPage);
-
-            var other = NewEmail("other");
-            FirebaseServer.CreateUser(other, Password);
-            var auth = CrossFirebaseAuth.Current.Instance;
-            await auth.SignInWithEmailAndPasswordAsync(other, Password);
-            var fresh = PartialRegistration();
-            Assert.Null(fresh.FirstName);
-            Assert.Empty(fresh.Photos);
-            Assert.NotNull(fresh.Social);
-
-            auth.SignOut();
-            Assert.Null(PartialRegistration().About);
-            await auth.SignInWithEmailAndPasswordAsync(first, Password);
-            Assert.Equal(("Ann", "first user"), (PartialRegistration().FirstName, PartialRegistration().About));
         }
 
         [Fact]

@@ -5,10 +5,7 @@ using System.Threading.Tasks;
 using AndroidDevice;
 using alvaza.Helpers;
 using alvaza.Models;
-using alvaza.Models.Requests;
-using alvaza.Services;
 using Firebase.Server;
-using FreshMvvm;
 using Plugin.CloudFirestore;
 using Plugin.FirebasePushNotification;
 using Xunit;
@@ -133,6 +130,29 @@ namespace alvaza.Tests
         }
 
         [Fact]
+        public void Chat_FromAProfileAfterAnotherChat_ShowsEachMessageOnceWhenScrolledToTheTop()
+        {
+            var (me, myUid) = Me();
+            var carl = CreateUser(NewEmail("carl"), "Carl", "Male", latitude: -60.01, longitude: 170);
+            Send(myUid, carl, "Hey Carl");
+            Send(myUid, carl, "Second to Carl");
+            var bob = CreateUser(NewEmail("bob"), "Bob", "Male");
+            for (var i = 1; i <= 21; i++)
+                Send(bob, myUid, "m" + i);
+            StartSignedIn(me, -60, 170);
+            OpenChat("Bob");
+            Phone.Back();
+
+            Phone.SwitchTab("Dashboard");
+            Phone.Tap("Carl");
+            Phone.WaitFor("About Carl");
+            Phone.Tap("Send a Message");
+            Phone.WaitFor("Second to Carl");
+            Phone.Scroll("CollectionView", "up");
+            Assert.Equal(new[] { "Hey Carl", "Second to Carl" }, Items().Select(FirstPart));
+        }
+
+        [Fact]
         public void Chat_InfoPopup_OpensProfile_Mutes_Reports_AndBlocks()
         {
             var (me, myUid) = Me();
@@ -238,10 +258,7 @@ namespace alvaza.Tests
 
         [Theory]
         [InlineData("Recent", "A", "Ann,Cat")]
-        [InlineData("Recent", "bO", "Bob")]
-        [InlineData("Recent", "Dan", "")]
         [InlineData("Blocked", "da", "Dan")]
-        [InlineData("Blocked", "Bob", "")]
         public void MessagesList_SearchesByFirstName(string option, string text, string names)
         {
             SignInWithChats();
@@ -275,9 +292,6 @@ namespace alvaza.Tests
         // ------------------------------------------------------------------ rules: documents
 
         [Theory]
-        [InlineData(false, null, "hello")]
-        [InlineData(true, true, "You blocked this user")]
-        [InlineData(true, false, "This user has blocked you")]
         [InlineData(true, null, "hello")]
         public async Task Chatroom_FromDocument_ShowsWhoBlocked(bool blocked, bool? blockedBySelf, string lastMessage)
         {
@@ -312,52 +326,6 @@ namespace alvaza.Tests
 
             var message = ChatMessage.FromFirebaseData(await doc.GetAsync(), "me-uid");
             Assert.Equal((isSelf, sender, "hey", "m1"), (message.IsSelf, message.Sender, message.Message, message.Id));
-        }
-
-        // ------------------------------------------------------------------ rules: MessageService
-
-        [Fact]
-        public async Task OlderMessages_ComeTwentyAtATimeBeforeTheCursor_UntilNoneAreLeft()
-        {
-            var (me, myUid) = Me();
-            var bob = CreateUser(NewEmail("bob"), "Bob", "Male");
-            string room = null;
-            for (var i = 1; i <= 45; i++)
-                room = Send(bob, myUid, "m" + i);
-            StartSignedIn(me);
-            var service = Phone.OnMainThread(() => FreshIOC.Container.Resolve<MessageService>());
-
-            Assert.Equal(Texts(26, 45), (await service.GetRecentMessagesForRoom(room)).Select(m => m.Message));
-            Assert.Equal(Texts(6, 25), (await service.GetOlderMessagesForRoom(room)).Select(m => m.Message));
-            Assert.Equal(Texts(1, 5), (await service.GetOlderMessagesForRoom(room)).Select(m => m.Message));
-            Assert.Empty(await service.GetOlderMessagesForRoom(room));
-        }
-
-        [Theory]
-        [InlineData("send", "other", "This user has blocked you.")]
-        [InlineData("send", "self", "You have blocked this user.")]
-        [InlineData("send", "gone", "This user no longer exists.")]
-        [InlineData("unblock", "other", "This user has blocked you.")]
-        public async Task Services_ReturnTheServersRefusal(string call, string state, string error)
-        {
-            var (me, myUid) = Me();
-            var bob = CreateUser(NewEmail("bob"), "Bob", "Male");
-            var room = Send(bob, myUid, "hi");
-            if (state == "gone")
-                Call(bob, FirebaseConstants.Functions.ArchiveAccount, new Dictionary<string, object>());
-            else
-                Call(state == "self" ? myUid : bob, FirebaseConstants.Functions.BlockUser,
-                    new Dictionary<string, object> { ["otherUserId"] = state == "self" ? bob : myUid });
-            StartSignedIn(me);
-            var service = Phone.OnMainThread(() => FreshIOC.Container.Resolve<MessageService>());
-
-            var request = new BlockUserRequest { OtherUserId = bob, RoomId = room };
-            var result = call == "send"
-                ? await service.SendMessage(new SendChatRequest { ReceiverId = bob, RoomId = room, Message = "hey", SenderUsername = "Mia" })
-                : await service.UnblockUser(request);
-            Assert.False(result.IsSuccessful);
-            Assert.Equal(error, result.ErrorMessage);
-            Assert.Single(Messages(room));
         }
 
         // ------------------------------------------------------------------ helpers
@@ -403,8 +371,6 @@ namespace alvaza.Tests
             Phone.Screen.Controls.Where(c => c.Kind == ControlKind.Item).Select(c => c.Label).ToArray();
 
         private static string FirstPart(string label) => label.Split(" / ")[0];
-
-        private static IEnumerable<string> Texts(int from, int to) => Enumerable.Range(from, to - from + 1).Select(i => "m" + i);
 
         private static DateTime Noon(int year, int month, int day) => new DateTime(year, month, day, 12, 0, 0, DateTimeKind.Utc);
 

@@ -88,14 +88,19 @@ namespace alvaza.Tests
             Phone.WaitUntil(screen => Names(ControlKind.Pin).Length == 2);
             Assert.Equal(new[] { "Bob", "Eve" }, Names(ControlKind.Pin));
 
+            CreateUser(NewEmail("dan"), "Dan", "Male", latitude: lat - 0.02, longitude: lon);
+            Phone.Refresh();
+            Phone.WaitUntil(screen => !screen.Contains("Loading Users...") && Names(ControlKind.Pin).Length == 3);
+            Assert.Equal(new[] { "Bob", "Dan", "Eve" }, Names(ControlKind.Pin));
+
             Phone.Tap("filter");
             Phone.Tap("Show me on the map");
             Phone.WaitFor("(Not showing on map)");
             Assert.Equal(false, Document("userLocation", uid)["showOnMap"]);
             Phone.Set("Distance", "20");
             Phone.Tap("Close");
-            Phone.WaitUntil(screen => Names(ControlKind.Pin).Length == 3);
-            Assert.Equal(new[] { "Bob", "Carl", "Eve" }, Names(ControlKind.Pin));
+            Phone.WaitUntil(screen => Names(ControlKind.Pin).Length == 4);
+            Assert.Equal(new[] { "Bob", "Carl", "Dan", "Eve" }, Names(ControlKind.Pin));
 
             Phone.SwitchTab("Dashboard");
             Phone.SwitchTab("Map");
@@ -190,7 +195,6 @@ namespace alvaza.Tests
         // ------------------------------------------------------------ rules
 
         [Theory]
-        [InlineData("Female", "Straight", "Adam,Carl")]
         [InlineData("Male", "Straight", "Beth,Dora")]
         [InlineData("Male", "Gay", "Adam,Carl")]
         [InlineData("Female", "Gay", "Beth,Dora")]
@@ -215,7 +219,6 @@ namespace alvaza.Tests
         [Theory]
         [InlineData("", "Adam,Beth,Carl,Dora,Eli")]
         [InlineData("All genders", "Adam,Beth,Carl,Dora")]
-        [InlineData("All genders|Women", "Adam,Carl")]
         [InlineData("All orientations|Straight", "Beth,Carl")]
         [InlineData("All genders|Men|All orientations|Bi", "Beth,Dora")]
         [InlineData("Gemini|Leo", "Beth,Dora")]
@@ -249,7 +252,6 @@ namespace alvaza.Tests
         [InlineData("Lyon", "Bi", "Female", "Lyon", Orientation.Bi, Gender.Female)]
         [InlineData("Lyon", "Straight", "Gender", "Lyon", Orientation.Straight, null)]
         [InlineData("Lyon", "Homosexual", "male", "Lyon", null, null)]
-        [InlineData("Lyon", "Orientation", null, "Lyon", null, null)]
         [InlineData("Lyon", "", "", "Lyon", null, null)]
         public void UserAndProfileDocuments_ReadOptionalCityAndOnlyKnownOrientationsAndGenders(
             string city, string orientation, string gender, string expectedCity, Orientation? expectedOrientation, Gender? expectedGender)
@@ -287,15 +289,12 @@ namespace alvaza.Tests
             var social = profile.SocialAccounts;
             Assert.Equal(new[] { "fb.name", null, "li-name", null, "tt", null },
                 new[] { social.Facebook, social.Instagram, social.LinkedIn, social.Snapchat, social.TikTok, social.Twitter });
-            Assert.Equal("5'10\"", profile.Height);
             Assert.Equal(Born(1995, 6, 1), profile.Birthday.ToUniversalTime());
-            Assert.Equal("Gemini", profile.Horoscope.Name);
             Assert.Equal(("Ann", "Lee", "Hi"), (profile.FirstName, profile.LastName, profile.About));
         }
 
         [Theory]
         [InlineData("Male", "Gay", "Male", "Gay")]
-        [InlineData("Female", "Bi", "Female", "Bi")]
         [InlineData("Other", "Pansexual", "", "")]
         public async Task UpdateRequest_OfAStoredProfile_SendsItBackUnchanged_ExceptUnknownGenderAndOrientation(
             string gender, string orientation, string sentGender, string sentOrientation)

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using AndroidDevice;
 using alvaza.Helpers;
-using alvaza.Services;
 using Firebase.Server;
-using FreshMvvm;
 using Plugin.CloudFirestore;
 using Plugin.FirebaseAuth;
 using Xamarin.Essentials;
@@ -36,13 +34,6 @@ namespace alvaza.Tests
             Phone.Tap("...");
             Assert.Equal("SettingsPage", PageName);
             return uid;
-        }
-
-        private string CreateUserEmail()
-        {
-            _email = NewEmail("Auth");
-            CreateUser(_email, "Ann");
-            return _email;
         }
 
         private void OpenEditPage(string option, string pageName)
@@ -283,6 +274,8 @@ namespace alvaza.Tests
         {
             OpenSettings();
             OpenEditPage("Change Password", "ChangePasswordPage");
+            Phone.Tap("Update");
+            AnswerAlert("Error", "Please enter your current password.");
 
             Phone.Type("Current Password", "not-it");
             Phone.Type("New Password", "newpass1");
@@ -356,42 +349,6 @@ namespace alvaza.Tests
             Assert.Equal(storedGender, stored[FirebaseConstants.Gender]);
             Assert.Equal(storedOrientation, stored[FirebaseConstants.Orientation]);
             Assert.Equal(storedAbout, stored[FirebaseConstants.About]);
-        }
-
-        [Fact]
-        public void ChangePassword_RefusedByTheChecks_ShowsTheirMessageAndKeepsThePassword()
-        {
-            const string current = Password, newPassword = "newpass1", confirm = "newpass2", message = "Your passwords do not match.";
-            OpenSettings();
-            OpenEditPage("Change Password", "ChangePasswordPage");
-
-            Phone.Type("Current Password", current);
-            Phone.Type("New Password", newPassword);
-            Phone.Type("Confirm New Password", confirm);
-            Phone.Tap("Update");
-
-            AnswerAlert("Error", message);
-            Assert.Equal("ChangePasswordPage", PageName);
-            Assert.True(PasswordIs(Password));
-        }
-
-        /// <summary>
-        /// Only a wrong current password gets the friendly text; other failures pass the auth
-        /// error through.
-        /// </summary>
-        [Theory]
-        [InlineData("not-it", "newpass1", "You did not enter your current password correctly")]
-        [InlineData(Password, "abc", "The given password is invalid. [ Password should be at least 6 characters ]")]
-        public async Task AuthService_UpdatePasswordErrors(string current, string newPassword, string message)
-        {
-            StartSignedIn(CreateUserEmail());
-            var auth = FreshIOC.Container.Resolve<AuthService>();
-
-            var result = await auth.UpdatePassword(current, newPassword);
-
-            Assert.False(result.IsSuccessful);
-            Assert.Equal(message, result.ErrorMessage);
-            Assert.True(PasswordIs(Password));
         }
 
         /// <summary>

@@ -179,9 +179,10 @@ namespace alvaza.PageModels
                 IsRefreshing = false;
                 return;
             }
-            // Resetting the mark to zero lets the next visible-region change fetch users again,
-            // whatever its radius.
+            // Resetting the mark to zero lets the fetch below run again for the region already
+            // shown, whatever its radius.
             LastRadiusInMiles = default;
+            AddUsersInRadius(VisibleRegion);
         }
 
         async Task ShowFilterMenu()
@@ -218,8 +219,8 @@ namespace alvaza.PageModels
             var filteredUsers = GetFilteredUsers(filterViewModel.Horoscopes.SelectedHoroscopes, filterViewModel.GenderAndOrientationFilters.SelectedGenderAndOrientation);
             MapPins = new ObservableCollection<CustomMapPin>(filteredUsers);
 
-            // IsRefreshing set by RefreshData is only cleared here or on RefreshData's early
-            // returns, so while it stays true further refreshes are ignored.
+            // IsRefreshing set by RefreshData is cleared here, once the fetch it ends with is done,
+            // or on RefreshData's early returns.
             IsRefreshing = false;
         }
 

@@ -441,12 +441,10 @@ namespace alvaza.Services
                 return new List<ChatMessage>();
             }
 
-            // With a single room, this loads the full history without setting the message cursor,
-            // so a later GetOlderMessagesForRoom call uses any cursor left from before.
             if (roomsQueryResult.Count == 1)
             {
                 var roomId = roomsQueryResult.Documents.First().Id;
-                return await GetAllMessagesByRoomId(roomId);
+                return await GetRecentMessagesForRoom(roomId);
             }
             
             var latestRoomId = roomsQueryResult.Documents.First().Id;
