@@ -12,7 +12,7 @@ namespace alvaza.Behaviors
     public class EventToCommandBehavior : Behavior<View>
     {
         public static readonly BindableProperty EventNameProperty =
-            BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior), null, propertyChanged: OnEventNameChanged);
+            BindableProperty.Create(nameof(EventName), typeof(string), typeof(EventToCommandBehavior));
 
         public static readonly BindableProperty CommandProperty =
             BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
@@ -29,56 +29,52 @@ namespace alvaza.Behaviors
             set => SetValue(CommandProperty, value);
         }
 
-        public View AssociatedObject { get; private set; }
-
         Delegate eventHandler;
 
         protected override void OnAttachedTo(View bindable)
         {
             base.OnAttachedTo(bindable);
-            AssociatedObject = bindable;
             BindingContext = bindable.BindingContext;
             bindable.BindingContextChanged += OnBindingContextChanged;
-            RegisterEvent(EventName);
+            RegisterEvent(bindable);
         }
 
         protected override void OnDetachingFrom(View bindable)
         {
-            DeregisterEvent(EventName);
+            DeregisterEvent(bindable);
             bindable.BindingContextChanged -= OnBindingContextChanged;
             BindingContext = null;
-            AssociatedObject = null;
             base.OnDetachingFrom(bindable);
         }
 
         void OnBindingContextChanged(object sender, EventArgs e)
         {
-            BindingContext = AssociatedObject?.BindingContext;
+            BindingContext = ((BindableObject)sender).BindingContext;
         }
 
-        void RegisterEvent(string name)
+        void RegisterEvent(View view)
         {
-            if (AssociatedObject == null || string.IsNullOrEmpty(name))
+            if (string.IsNullOrEmpty(EventName))
             {
                 return;
             }
 
-            var eventInfo = AssociatedObject.GetType().GetRuntimeEvent(name)
-                ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event named {name}");
+            var eventInfo = view.GetType().GetRuntimeEvent(EventName)
+                ?? throw new ArgumentException($"{view.GetType().Name} has no event named {EventName}");
             var method = typeof(EventToCommandBehavior).GetTypeInfo().GetDeclaredMethod(nameof(OnEvent));
             eventHandler = method.CreateDelegate(eventInfo.EventHandlerType, this);
-            eventInfo.AddEventHandler(AssociatedObject, eventHandler);
+            eventInfo.AddEventHandler(view, eventHandler);
         }
 
-        void DeregisterEvent(string name)
+        void DeregisterEvent(View view)
         {
-            if (AssociatedObject == null || eventHandler == null || string.IsNullOrEmpty(name))
+            if (eventHandler == null)
             {
                 return;
             }
 
-            var eventInfo = AssociatedObject.GetType().GetRuntimeEvent(name);
-            eventInfo?.RemoveEventHandler(AssociatedObject, eventHandler);
+            var eventInfo = view.GetType().GetRuntimeEvent(EventName);
+            eventInfo?.RemoveEventHandler(view, eventHandler);
             eventHandler = null;
         }
 
@@ -89,18 +85,6 @@ namespace alvaza.Behaviors
             {
                 command.Execute(eventArgs);
             }
-        }
-
-        static void OnEventNameChanged(BindableObject bindable, object oldValue, object newValue)
-        {
-            var behavior = (EventToCommandBehavior)bindable;
-            if (behavior.AssociatedObject == null)
-            {
-                return;
-            }
-
-            behavior.DeregisterEvent((string)oldValue);
-            behavior.RegisterEvent((string)newValue);
         }
     }
 }

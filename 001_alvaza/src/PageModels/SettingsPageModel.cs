@@ -193,11 +193,6 @@ namespace alvaza.PageModels
             {
                 return;
             }
-            if (password == "")
-            {
-                await DisplayMissingDataAlert("Please enter your password.");
-                return;
-            }
 
             await ShowLoading("Deleting account...");
             var result = await AuthService.ArchiveAccount(AuthService.CurrentUser.Email, password);

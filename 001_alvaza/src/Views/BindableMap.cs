@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 
@@ -74,35 +73,15 @@ namespace alvaza.Views
         static void OnMapPinsChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var map = (BindableMap)bindable;
-            if (oldValue is ObservableCollection<CustomMapPin> oldPins)
-            {
-                oldPins.CollectionChanged -= map.OnMapPinsCollectionChanged;
-            }
-
-            if (newValue is ObservableCollection<CustomMapPin> newPins)
-            {
-                newPins.CollectionChanged += map.OnMapPinsCollectionChanged;
-            }
-
-            map.ReplacePins();
-        }
-
-        void OnMapPinsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            ReplacePins();
-        }
-
-        void ReplacePins()
-        {
-            Pins.Clear();
-            if (MapPins == null)
+            map.Pins.Clear();
+            if (map.MapPins == null)
             {
                 return;
             }
 
-            foreach (var pin in MapPins)
+            foreach (var pin in map.MapPins)
             {
-                Pins.Add(pin);
+                map.Pins.Add(pin);
             }
         }
     }

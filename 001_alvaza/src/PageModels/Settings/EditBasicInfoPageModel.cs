@@ -99,12 +99,7 @@ namespace alvaza.PageModels.Settings
             base.Init(initData);
 
             OriginalProfile = await UserService.GetUserProfile();
-            // A profile without an avatar leaves Avatar null, so one has to be picked before the
-            // validator lets the update through.
-            if (!string.IsNullOrEmpty(OriginalProfile.Avatar))
-            {
-                Avatar = SelectedImage.FromRemote(OriginalProfile.Avatar);
-            }
+            Avatar = SelectedImage.FromRemote(OriginalProfile.Avatar);
             FirstName = OriginalProfile.FirstName;
             LastName = OriginalProfile.LastName;
             Birthdate = OriginalProfile.Birthday;
@@ -136,12 +131,6 @@ namespace alvaza.PageModels.Settings
             if (Avatar.CustomImage != null)
             {
                 avatarUrl = await StorageService.UploadImage(Avatar.CustomImage.FullPath, RemoteImageStorageFolder.Avatar);
-                if (avatarUrl == null)
-                {
-                    await HideLoading();
-                    await DisplayErrorAlert("The avatar could not be uploaded.");
-                    return;
-                }
             }
 
             // newUser is the same object as OriginalProfile, so a failed request leaves the edits
