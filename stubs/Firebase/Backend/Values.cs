@@ -68,27 +68,14 @@ namespace Firebase.Backend
             map == null ? null : (Dictionary<string, object>)Copy(map);
 
         /// <summary>
-        /// Reads a field by name; a dotted name reads into nested maps.
+        /// Reads a field by name.
         /// </summary>
         internal static bool TryGetField(IDictionary<string, object> data, string field, out object value)
         {
             value = null;
             if (data == null)
                 return false;
-            if (data.TryGetValue(field, out value))
-                return true;
-
-            object current = data;
-            foreach (var part in field.Split('.'))
-            {
-                if (!(current is IDictionary<string, object> map) || !map.TryGetValue(part, out current))
-                {
-                    value = null;
-                    return false;
-                }
-            }
-            value = current;
-            return true;
+            return data.TryGetValue(field, out value);
         }
 
         private static int TypeRank(object value)
@@ -101,15 +88,13 @@ namespace Firebase.Backend
                 case double _: return 2;
                 case Timestamp _: return 3;
                 case string _: return 4;
-                case GeoPoint _: return 5;
-                case List<object> _: return 6;
                 default: return 7;
             }
         }
 
         /// <summary>
-        /// Firestore's ordering: by type first (null, bool, number, timestamp, string, geo point,
-        /// array, map), then by value.
+        /// Firestore's ordering: by type first (null, bool, number, timestamp, string), then by
+        /// value.
         /// </summary>
         internal static int Compare(object left, object right)
         {
@@ -132,39 +117,6 @@ namespace Firebase.Backend
                     return t.CompareTo((Timestamp)right);
                 case string s:
                     return string.CompareOrdinal(s, (string)right);
-                case GeoPoint g:
-                {
-                    var other = (GeoPoint)right;
-                    var latitude = g.Latitude.CompareTo(other.Latitude);
-                    return latitude != 0 ? latitude : g.Longitude.CompareTo(other.Longitude);
-                }
-                case List<object> list:
-                {
-                    var other = (List<object>)right;
-                    for (var i = 0; i < Math.Min(list.Count, other.Count); i++)
-                    {
-                        var item = Compare(list[i], other[i]);
-                        if (item != 0)
-                            return item;
-                    }
-                    return list.Count.CompareTo(other.Count);
-                }
-                case Dictionary<string, object> map:
-                {
-                    var other = (Dictionary<string, object>)right;
-                    var leftKeys = map.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList();
-                    var rightKeys = other.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList();
-                    for (var i = 0; i < Math.Min(leftKeys.Count, rightKeys.Count); i++)
-                    {
-                        var key = string.CompareOrdinal(leftKeys[i], rightKeys[i]);
-                        if (key != 0)
-                            return key;
-                        var item = Compare(map[leftKeys[i]], other[rightKeys[i]]);
-                        if (item != 0)
-                            return item;
-                    }
-                    return leftKeys.Count.CompareTo(rightKeys.Count);
-                }
                 default:
                     return 0;
             }

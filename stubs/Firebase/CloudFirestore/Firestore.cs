@@ -39,9 +39,6 @@ namespace Plugin.CloudFirestore
         public Task SetAsync(Dictionary<string, object> documentData) =>
             Run(() => { FirestoreStore.Set(_path, documentData); return true; });
 
-        public Task UpdateAsync(Dictionary<string, object> fields) =>
-            Run(() => { FirestoreStore.Update(_path, fields); return true; });
-
         public Task DeleteAsync() =>
             Run(() => { FirestoreStore.Delete(_path); return true; });
 
@@ -101,30 +98,20 @@ namespace Plugin.CloudFirestore
         public IQuery OrderBy(string field, bool descending) =>
             With(q => q._orders.Add(new Order { Field = field, Descending = descending }));
 
-        public IQuery LimitTo(long limit) => With(q => { q._limit = CheckLimit(limit); q._limitToLast = false; });
+        public IQuery LimitTo(long limit) => With(q => { q._limit = limit; q._limitToLast = false; });
 
-        public IQuery LimitToLast(long limit) => With(q => { q._limit = CheckLimit(limit); q._limitToLast = true; });
+        public IQuery LimitToLast(long limit) => With(q => { q._limit = limit; q._limitToLast = true; });
 
         public IQuery StartAfter(IDocumentSnapshot document) =>
-            With(q => q._startAfter = document ?? throw new ArgumentNullException(nameof(document)));
+            With(q => q._startAfter = document);
 
         public IQuery EndBefore(IDocumentSnapshot document) =>
-            With(q => q._endBefore = document ?? throw new ArgumentNullException(nameof(document)));
-
-        private static long CheckLimit(long limit)
-        {
-            if (limit <= 0)
-                throw new ArgumentException("Invalid Query. Query limit must be positive.");
-            return limit;
-        }
+            With(q => q._endBefore = document);
 
         public Task<IQuerySnapshot> GetAsync() => DocumentReference.Run<IQuerySnapshot>(Execute);
 
         private IQuerySnapshot Execute()
         {
-            if (_limitToLast && _orders.Count == 0)
-                throw new InvalidOperationException("Invalid Query. You must specify at least one OrderBy() clause when using LimitToLast().");
-
             IEnumerable<KeyValuePair<string, Dictionary<string, object>>> documents = FirestoreStore.List(_collectionPath);
 
             foreach (var filter in _filters)
@@ -178,13 +165,6 @@ namespace Plugin.CloudFirestore
 
         private object[] CursorKey(IDocumentSnapshot snapshot)
         {
-            if (!snapshot.Exists || snapshot.Data == null)
-                throw new ArgumentException("Invalid query. You are trying to start or end a query using a document that doesn't exist.");
-            foreach (var order in _orders)
-            {
-                if (!Values.TryGetField(snapshot.Data, order.Field, out _))
-                    throw new ArgumentException($"Invalid query. You are trying to start or end a query using a document for which the field '{order.Field}' (used as the orderBy) does not exist.");
-            }
             return SortKey(snapshot.Id, snapshot.Data.ToDictionary(kv => kv.Key, kv => Values.Normalize(kv.Value)));
         }
 
@@ -208,8 +188,6 @@ namespace Plugin.CloudFirestore
         public CollectionReference(string path) : base(path)
         {
         }
-
-        public string Id => CollectionPath.Substring(CollectionPath.LastIndexOf('/') + 1);
 
         public IDocumentReference Document(string documentPath) =>
             new DocumentReference(FirestoreStore.DocumentPath(CollectionPath + "/" + documentPath));

@@ -1,6 +1,5 @@
 // Stand-in for Plugin.CloudFirestore's GeoPoint: a latitude/longitude pair stored in a document.
 using System;
-using System.Globalization;
 
 namespace Plugin.CloudFirestore
 {
@@ -25,12 +24,5 @@ namespace Plugin.CloudFirestore
         public override bool Equals(object obj) => obj is GeoPoint other && Equals(other);
 
         public override int GetHashCode() => Latitude.GetHashCode() * 397 ^ Longitude.GetHashCode();
-
-        public static bool operator ==(GeoPoint left, GeoPoint right) => left.Equals(right);
-
-        public static bool operator !=(GeoPoint left, GeoPoint right) => !left.Equals(right);
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "GeoPoint({0}, {1})", Latitude, Longitude);
     }
 }

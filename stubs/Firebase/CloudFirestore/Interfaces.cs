@@ -38,7 +38,6 @@ namespace Plugin.CloudFirestore
 
     public interface ICollectionReference : IQuery
     {
-        string Id { get; }
         IDocumentReference Document(string documentPath);
     }
 
@@ -51,10 +50,6 @@ namespace Plugin.CloudFirestore
         /// Replaces the whole document, creating it when missing.
         /// </summary>
         Task SetAsync(Dictionary<string, object> documentData);
-        /// <summary>
-        /// Replaces the given top-level fields; fails when the document does not exist.
-        /// </summary>
-        Task UpdateAsync(Dictionary<string, object> fields);
         /// <summary>
         /// Removes the document (its sub-collections stay, as in Firestore).
         /// </summary>

@@ -24,11 +24,5 @@ namespace Plugin.CloudFirestore
         public override bool Equals(object obj) => obj is Timestamp other && Equals(other);
 
         public override int GetHashCode() => _utcTicks.GetHashCode();
-
-        public static bool operator ==(Timestamp left, Timestamp right) => left.Equals(right);
-
-        public static bool operator !=(Timestamp left, Timestamp right) => !left.Equals(right);
-
-        public override string ToString() => ToDateTime().ToString("o");
     }
 }

@@ -116,8 +116,6 @@ namespace Plugin.FirebaseAuth
                 Accounts.Delete(this);
                 return true;
             });
-
-        public override string ToString() => $"{Email} ({Uid})";
     }
 
     internal static class Accounts

@@ -59,7 +59,6 @@ namespace Plugin.FirebaseAuth
 
     public enum ErrorType
     {
-        Other,
         Email,
         InvalidUser,
         WeakPassword,

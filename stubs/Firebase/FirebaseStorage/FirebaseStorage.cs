@@ -57,18 +57,6 @@ namespace Plugin.FirebaseStorage
         public IStorageReference RootReference { get; } = new StorageReference("");
     }
 
-    internal sealed class UploadState : IUploadState
-    {
-        public UploadState(long bytesTransferred, long totalByteCount)
-        {
-            BytesTransferred = bytesTransferred;
-            TotalByteCount = totalByteCount;
-        }
-
-        public long BytesTransferred { get; }
-        public long TotalByteCount { get; }
-    }
-
     internal sealed class StorageReference : IStorageReference
     {
         private static readonly Lazy<string> BucketFolder = new Lazy<string>(() =>
@@ -116,8 +104,6 @@ namespace Plugin.FirebaseStorage
                 var target = LocalPath;
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(filePath, target, true);
-                var size = new FileInfo(target).Length;
-                progress?.Report(new UploadState(size, size));
                 return Task.CompletedTask;
             }
             catch (OperationCanceledException)
@@ -137,7 +123,5 @@ namespace Plugin.FirebaseStorage
                 return Task.FromException<Uri>(new FirebaseStorageException("Object does not exist at location."));
             return Task.FromResult(new Uri(new Uri(target).AbsoluteUri));
         }
-
-        public override string ToString() => "gs://" + FullPath;
     }
 }

@@ -73,23 +73,11 @@ namespace Firebase.Server
         /// </summary>
         internal static object Invoke(string uid, string name, object data)
         {
-            if (name == null || !Handlers.TryGetValue(name, out var handler))
-                throw new FirebaseFunctionsException("not-found", "NOT_FOUND");
-
-            object input;
-            try
-            {
-                input = Values.Normalize(data, storeTypes: false);
-            }
-            catch (ArgumentException ex)
-            {
-                throw new FirebaseFunctionsException("invalid-argument", ex.Message, ex);
-            }
+            var handler = Handlers[name];
+            var input = Values.Normalize(data, storeTypes: false);
 
             if (uid == null)
                 throw new FirebaseFunctionsException("unauthenticated", "The function must be called while authenticated.");
-            if (input != null && !(input is Dictionary<string, object>))
-                throw new FirebaseFunctionsException("invalid-argument", "The function expects an object of named values.");
 
             var call = new Call(uid, (Dictionary<string, object>)input ?? new Dictionary<string, object>());
             object result;
@@ -131,7 +119,7 @@ namespace Firebase.Server
             {
                 if (!Data.TryGetValue(key, out var value) || value == null)
                     return null;
-                return value as string ?? throw Invalid($"Field '{key}' must be a string.");
+                return (string)value;
             }
 
             public string RequiredString(string key)
@@ -147,15 +135,14 @@ namespace Firebase.Server
                 if (!Data.TryGetValue(key, out var value) || value == null)
                     throw Invalid($"Missing required field: {key}.");
                 if (value is long l) return l;
-                if (value is double d && !double.IsNaN(d) && !double.IsInfinity(d)) return d;
-                throw Invalid($"Field '{key}' must be a number.");
+                return (double)value;
             }
 
             public bool OptionalBool(string key)
             {
                 if (!Data.TryGetValue(key, out var value) || value == null)
                     return false;
-                return value is bool b ? b : throw Invalid($"Field '{key}' must be true or false.");
+                return (bool)value;
             }
         }
 
@@ -243,15 +230,11 @@ namespace Firebase.Server
             if (all || call.Has(SocialMediaAccounts))
             {
                 call.Data.TryGetValue(SocialMediaAccounts, out var value);
-                if (value != null && !(value is Dictionary<string, object>))
-                    throw Invalid($"Field '{SocialMediaAccounts}' must be an object.");
                 var social = (Dictionary<string, object>)value ?? new Dictionary<string, object>();
                 var accounts = new Dictionary<string, object>();
                 foreach (var key in SocialKeys)
                 {
                     social.TryGetValue(key, out var handle);
-                    if (handle != null && !(handle is string))
-                        throw Invalid($"Field '{SocialMediaAccounts}.{key}' must be a string.");
                     accounts[key] = handle;
                 }
                 fields[SocialMediaAccounts] = accounts;
@@ -269,9 +252,7 @@ namespace Firebase.Server
             call.Data.TryGetValue(PhotoGallery, out var value);
             if (value == null)
                 return new List<object>();
-            if (!(value is List<object> photos) || photos.Any(p => !(p is string)))
-                throw Invalid($"Field '{PhotoGallery}' must be a list of strings.");
-            return photos.ToList();
+            return ((List<object>)value).ToList();
         }
 
         #endregion
@@ -281,8 +262,8 @@ namespace Firebase.Server
         private static string EntryPath(string owner, string roomId) => Doc(ChatList, owner, Chatrooms, roomId);
 
         /// <summary>
-        /// The room between the caller and the other user: the given one (which must belong to
-        /// them), else an existing one from either chat list, else null.
+        /// The room between the caller and the other user: the given one, else an existing one
+        /// from either chat list, else null.
         /// </summary>
         private static string FindRoom(string uid, string otherUid, string roomId)
         {
@@ -291,8 +272,6 @@ namespace Firebase.Server
                 var mine = FirestoreStore.Get(EntryPath(uid, roomId));
                 if (mine != null)
                 {
-                    if (!Equals(mine.TryGetValue(OtherUser, out var other) ? other : null, otherUid))
-                        throw Invalid("This chat room belongs to another conversation.");
                     return roomId;
                 }
                 var theirs = FirestoreStore.Get(EntryPath(otherUid, roomId));
@@ -334,8 +313,6 @@ namespace Firebase.Server
             var receiverId = call.RequiredString("receiverId");
             var text = call.RequiredString(Message);
             var senderName = call.OptionalString("senderUsername");
-            if (receiverId == call.Uid)
-                throw Invalid("You can't send a message to yourself.");
             var receiver = FirestoreStore.Get(Doc(UserSmall, receiverId));
             if (receiver == null)
                 throw NotFound("This user no longer exists.");
@@ -389,8 +366,6 @@ namespace Firebase.Server
         private static object SetBlocked(Call call, bool block)
         {
             var otherId = call.RequiredString("otherUserId");
-            if (otherId == call.Uid)
-                throw Invalid("You can't block yourself.");
 
             var roomId = FindRoom(call.Uid, otherId, call.OptionalString(RoomId));
             if (roomId == null)
@@ -459,8 +434,6 @@ namespace Firebase.Server
             var longitude = call.RequiredDouble("longitude");
             var radius = call.RequiredDouble("radius");
             var forMap = call.OptionalBool("isForMapPage");
-            if (radius < 0)
-                throw Invalid("Field 'radius' must not be negative.");
 
             var nearby = new List<KeyValuePair<double, Dictionary<string, object>>>();
             foreach (var location in FirestoreStore.List(UserLocation))

@@ -10,30 +10,17 @@ namespace Firebase.Server
 {
     public sealed class PasswordResetEmail
     {
-        internal PasswordResetEmail(string email, DateTime sentAt)
+        internal PasswordResetEmail(string email)
         {
             Email = email;
-            SentAt = sentAt;
         }
 
         public string Email { get; }
-
-        /// <summary>
-        /// UTC.
-        /// </summary>
-        public DateTime SentAt { get; }
-
-        public override string ToString() => $"Password reset e-mail to {Email}";
     }
 
     public static class FirebaseServer
     {
         private static readonly List<PasswordResetEmail> ResetEmails = new List<PasswordResetEmail>();
-
-        /// <summary>
-        /// Raised when the auth service sends a password reset e-mail.
-        /// </summary>
-        public static event EventHandler<PasswordResetEmail> PasswordResetEmailSent;
 
         /// <summary>
         /// Every reset e-mail sent in this process, oldest first.
@@ -68,10 +55,9 @@ namespace Firebase.Server
 
         internal static void RecordPasswordResetEmail(string email)
         {
-            var sent = new PasswordResetEmail(email, Shared.Now());
+            var sent = new PasswordResetEmail(email);
             lock (Shared.Sync)
                 ResetEmails.Add(sent);
-            PasswordResetEmailSent?.Invoke(null, sent);
         }
     }
 }
