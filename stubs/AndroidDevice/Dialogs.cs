@@ -224,10 +224,7 @@ namespace AndroidDevice
         internal PermissionDialog(string permission)
             : base(DialogKind.Permission, "Allow alvaza to " + Describe(permission) + "?", null, new[] { "Allow", "Deny" })
         {
-            Permission = permission;
         }
-
-        public string Permission { get; }
 
         internal Task<bool> Result => _result.Task;
 

@@ -34,8 +34,6 @@ namespace AndroidDevice
         /// </summary>
         public Action AfterEachItem { get; set; }
 
-        public Thread Thread => _thread;
-
         public bool IsCurrent => Thread.CurrentThread == _thread;
 
         /// <summary>

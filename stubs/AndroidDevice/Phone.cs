@@ -34,8 +34,6 @@ namespace AndroidDevice
     {
         private readonly object _gate = new object();
         private readonly List<Dialog> _dialogs = new List<Dialog>();
-        private readonly List<string> _log = new List<string>();
-        private readonly List<Exception> _crashes = new List<Exception>();
         private readonly ItemViews _itemViews = new ItemViews();
         private readonly ConditionalWeakTable<IReactiveCommand, ExecutionWatch> _commandWatches = new ConditionalWeakTable<IReactiveCommand, ExecutionWatch>();
         private MainLooper _looper;
@@ -64,51 +62,19 @@ namespace AndroidDevice
         /// <summary>
         /// How long nothing must happen for the app to count as idle.
         /// </summary>
-        public TimeSpan QuietPeriod { get; set; }
+        public TimeSpan QuietPeriod { get; }
 
-        public TimeSpan DefaultTimeout { get; set; }
+        public TimeSpan DefaultTimeout { get; }
 
         /// <summary>
         /// When true (the default), each action waits until the app is idle before it returns.
         /// </summary>
-        public bool WaitAfterActions { get; set; } = true;
+        public bool WaitAfterActions { get; } = true;
 
         /// <summary>
         /// The installed package and version, from the app's AndroidManifest.xml.
         /// </summary>
-        public string PackageName { get; private set; } = "alvaza";
-
-        public Activity Activity => _activity;
-
-        public MainLooper MainThread => _looper;
-
-        public Xamarin.Forms.Application App => AppPlatform.Current?.Application;
-
-        /// <summary>
-        /// True when the app was left (back on its first page): the activity finished.
-        /// </summary>
-        public bool IsAppClosed => _activity?.IsFinishing ?? true;
-
-        public IReadOnlyList<string> Log
-        {
-            get
-            {
-                lock (_gate)
-                    return _log.ToArray();
-            }
-        }
-
-        /// <summary>
-        /// Exceptions that escaped the app's main-thread work or its commands (on a phone: crashes).
-        /// </summary>
-        public IReadOnlyList<Exception> Crashes
-        {
-            get
-            {
-                lock (_gate)
-                    return _crashes.ToArray();
-            }
-        }
+        private string PackageName { get; set; } = "alvaza";
 
         public IReadOnlyList<Dialog> Dialogs
         {
@@ -211,7 +177,6 @@ namespace AndroidDevice
             AppPlatform.AlertRequested += OnAlert;
             AppPlatform.ActionSheetRequested += OnActionSheet;
             AppPlatform.PromptRequested += OnPrompt;
-            AppPlatform.UriOpened += OnPlatformUri;
             EssentialsDevice.PermissionRequested = AskPermission;
             EssentialsDevice.UriOpened += OnUriOpened;
             EssentialsDevice.EmailComposed += OnEmail;
@@ -225,7 +190,6 @@ namespace AndroidDevice
             AppPlatform.AlertRequested -= OnAlert;
             AppPlatform.ActionSheetRequested -= OnActionSheet;
             AppPlatform.PromptRequested -= OnPrompt;
-            AppPlatform.UriOpened -= OnPlatformUri;
             EssentialsDevice.UriOpened -= OnUriOpened;
             EssentialsDevice.EmailComposed -= OnEmail;
             EssentialsDevice.SettingsOpened -= OnSettings;
@@ -311,19 +275,13 @@ namespace AndroidDevice
 
         private void Report(string line)
         {
-            lock (_gate)
-                _log.Add(line);
             Output?.Invoke(line);
         }
 
         private void Crash(Exception exception)
         {
-            lock (_gate)
-                _crashes.Add(exception);
             Report("!! the app crashed: " + exception);
         }
-
-        private void OnPlatformUri(object sender, Uri uri) => Report(">> opened " + uri);
 
         private void OnUriOpened(string uri) => Report(">> opened " + uri);
 
@@ -421,8 +379,6 @@ namespace AndroidDevice
         /// </summary>
         public void Tap(string target) => Act(target, control => control.IsTappable, TapControl);
 
-        public void Tap(int index) => Tap(index.ToString(CultureInfo.InvariantCulture));
-
         /// <summary>
         /// Types into an entry or editor: its text becomes the given text.
         /// </summary>
@@ -439,8 +395,6 @@ namespace AndroidDevice
             control => control.Kind == ControlKind.Picker,
             control => PickIn(control, option));
 
-        public void Pick(int index, string option) => Pick(index.ToString(CultureInfo.InvariantCulture), option);
-
         /// <summary>
         /// Sets a slider (a number), switch or check box (on/off), date (yyyy-MM-dd), entry (text),
         /// picker (item), carousel (position from 1) or map (latitude longitude [radius km]).
@@ -449,15 +403,11 @@ namespace AndroidDevice
             control => control.Kind != ControlKind.Label && control.Kind != ControlKind.Button,
             control => SetValue(control, value));
 
-        public void Set(int index, string value) => Set(index.ToString(CultureInfo.InvariantCulture), value);
-
         /// <summary>
         /// Selects a list's item as a finger does (sets SelectedItem, or toggles it in a multiple
         /// selection). The target is the item (its number or text).
         /// </summary>
         public void Select(string item) => Act(item, control => control.Kind == ControlKind.Item, SelectItem);
-
-        public void Select(int index) => Select(index.ToString(CultureInfo.InvariantCulture));
 
         /// <summary>
         /// Swipes a list item open and taps one of its swipe items (number from 1, or text).

@@ -213,9 +213,6 @@ namespace AndroidDevice
 
         public Dialog Dialog => Dialogs.LastOrDefault();
 
-        public ScreenControl this[int index] => Controls.FirstOrDefault(control => control.Index == index)
-            ?? throw new ArgumentOutOfRangeException(nameof(index), $"There is no control [{index}] on the screen.");
-
         /// <summary>
         /// The labels' and controls' texts, one per line.
         /// </summary>

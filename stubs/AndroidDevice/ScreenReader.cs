@@ -570,7 +570,7 @@ namespace AndroidDevice
         private static View Create(ItemsView list, DataTemplate template, object item)
         {
             var content = template?.CreateContent();
-            var view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+            var view = content as View ?? new Label { Text = item?.ToString() };
             view.BindingContext = item;
             view.Parent = list;
             return view;

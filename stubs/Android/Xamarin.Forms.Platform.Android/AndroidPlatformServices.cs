@@ -123,7 +123,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public void OpenUriAction(Uri uri)
         {
-            AppPlatform.RaiseUriOpened(uri);
         }
 
         /// <summary>

@@ -45,11 +45,6 @@ namespace Xamarin.Forms.Platform.Android
 
         public static event EventHandler<PromptArguments> PromptRequested;
 
-        /// <summary>
-        /// Device.OpenUri: the URI the system is asked to open.
-        /// </summary>
-        public static event EventHandler<Uri> UriOpened;
-
         public global::Android.App.Activity Activity { get; }
 
         public Application Application { get; }
@@ -85,11 +80,6 @@ namespace Xamarin.Forms.Platform.Android
                 (page, args) => platform.Show(() => PromptRequested?.Invoke(page, args)));
 
             platform.Refresh();
-        }
-
-        internal static void RaiseUriOpened(Uri uri)
-        {
-            UriOpened?.Invoke(Current, uri);
         }
 
         private void Detach()
@@ -221,10 +211,6 @@ namespace Xamarin.Forms.Platform.Android
                     foreach (var child in navigationPage.Navigation.NavigationStack)
                         Collect(child, pages);
                     break;
-                case FlyoutPage flyoutPage:
-                    Collect(flyoutPage.Flyout, pages);
-                    Collect(flyoutPage.Detail, pages);
-                    break;
                 case MultiPage<Page> multiPage:
                     foreach (var child in multiPage.Children)
                         Collect(child, pages);
@@ -243,9 +229,6 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     case NavigationPage navigationPage when navigationPage.CurrentPage != null:
                         page = navigationPage.CurrentPage;
-                        continue;
-                    case FlyoutPage flyoutPage when flyoutPage.Detail != null:
-                        page = flyoutPage.Detail;
                         continue;
                     case MultiPage<Page> multiPage when multiPage.CurrentPage != null:
                         page = multiPage.CurrentPage;
