@@ -13,8 +13,6 @@ namespace FreshMvvm
         {
             var page = FreshPageModelResolver.ResolvePageModel<T>(data);
             var container = new FreshNavigationContainer(page) { Title = title };
-            if (!string.IsNullOrEmpty(icon))
-                container.IconImageSource = icon;
             Children.Add(container);
             return container;
         }

@@ -28,8 +28,6 @@ namespace FreshMvvm
 
         Task PopPageModel(bool modal = false, bool animate = true);
 
-        Task PopPageModel(object data, bool modal = false, bool animate = true);
-
         /// <summary>
         /// Closes the top modal navigation, returning to the navigation underneath.
         /// </summary>

@@ -48,12 +48,6 @@ namespace FreshMvvm
         public Task PopPageModel(bool modal = false, bool animate = true) =>
             modal ? PopModal(animate) : _page.Navigation.PopAsync(animate);
 
-        /// <summary>
-        /// The data is not handed back: no page model here takes data on return.
-        /// </summary>
-        public Task PopPageModel(object data, bool modal = false, bool animate = true) =>
-            PopPageModel(modal, animate);
-
         public Task PopModalNavigationService(bool animate = true) => PopModal(animate);
 
         private Task PushPage(Page page, bool modal, bool animate)

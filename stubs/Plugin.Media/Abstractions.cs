@@ -13,24 +13,21 @@ namespace Plugin.Media.Abstractions
 
     public class StoreCameraMediaOptions
     {
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
 
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
+        public PhotoSize PhotoSize { get; set; }
     }
 
     public class PickMediaOptions
     {
-        public int CompressionQuality { get; set; } = 100;
+        public int CompressionQuality { get; set; }
 
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
+        public PhotoSize PhotoSize { get; set; }
     }
 
     public enum PhotoSize
     {
-        Small,
-        Medium,
         Large,
-        Full,
     }
 
     public class MediaFile

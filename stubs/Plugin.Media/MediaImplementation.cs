@@ -24,12 +24,12 @@ namespace Plugin.Media
 
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
-            return GetPhoto(new MediaRequest(true, options?.CompressionQuality ?? 100, options?.PhotoSize ?? PhotoSize.Full));
+            return GetPhoto(new MediaRequest(true));
         }
 
         public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null)
         {
-            return GetPhoto(new MediaRequest(false, options?.CompressionQuality ?? 100, options?.PhotoSize ?? PhotoSize.Full));
+            return GetPhoto(new MediaRequest(false));
         }
 
         private static async Task<MediaFile> GetPhoto(MediaRequest request)
@@ -54,17 +54,11 @@ namespace Plugin.Media
     /// </summary>
     public sealed class MediaRequest
     {
-        public MediaRequest(bool fromCamera, int compressionQuality, PhotoSize photoSize)
+        public MediaRequest(bool fromCamera)
         {
             FromCamera = fromCamera;
-            CompressionQuality = compressionQuality;
-            PhotoSize = photoSize;
         }
 
         public bool FromCamera { get; }
-
-        public int CompressionQuality { get; }
-
-        public PhotoSize PhotoSize { get; }
     }
 }

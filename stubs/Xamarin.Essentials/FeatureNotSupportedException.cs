@@ -5,10 +5,6 @@ namespace Xamarin.Essentials
 {
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException()
-        {
-        }
-
         public FeatureNotSupportedException(string message)
             : base(message)
         {

@@ -15,31 +15,22 @@ namespace Xamarin.Essentials
     public class Location
     {
         private const double EarthRadiusInKilometers = 6371.0;
-        private const double KilometersPerMile = 1.609344;
-
-        public Location()
-        {
-        }
 
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public Location(Location point)
         {
             Latitude = point.Latitude;
             Longitude = point.Longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
 
         public double Longitude { get; set; }
-
-        public DateTimeOffset Timestamp { get; set; }
 
         /// <summary>
         /// The great-circle (haversine) distance between two points.
@@ -52,17 +43,14 @@ namespace Xamarin.Essentials
                     Math.Cos(ToRadians(latitudeStart)) * Math.Cos(ToRadians(latitudeEnd)) *
                     Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
             var kilometers = EarthRadiusInKilometers * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
-            return units == DistanceUnits.Miles ? kilometers / KilometersPerMile : kilometers;
+            return kilometers;
         }
 
         private static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-
-        public override string ToString() => $"Latitude: {Latitude}, Longitude: {Longitude}";
     }
 
     public enum DistanceUnits
     {
         Kilometers,
-        Miles,
     }
 }

@@ -8,8 +8,6 @@ namespace Xamarin.Essentials
     {
         private static readonly ConcurrentDictionary<string, object> Values = new ConcurrentDictionary<string, object>();
 
-        public static bool ContainsKey(string key) => Values.ContainsKey(key);
-
         public static void Remove(string key) => Values.TryRemove(key, out _);
 
         public static void Clear() => Values.Clear();

@@ -17,8 +17,6 @@ namespace Xamarin.Forms.Maps
 
         public double Miles => Meters / MetersPerMile;
 
-        public static Distance FromMeters(double meters) => new Distance(meters);
-
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * MetersPerKilometer);
 
         public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);

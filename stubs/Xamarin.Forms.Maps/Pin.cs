@@ -27,18 +27,16 @@ namespace Xamarin.Forms.Maps
         }
 
         /// <summary>
-        /// A person tapped the marker. Returns whether a handler asked to hide the info window.
+        /// A person tapped the marker.
         /// </summary>
-        public bool SendMarkerClick()
+        public void SendMarkerClick()
         {
             var args = new PinClickedEventArgs();
             MarkerClicked?.Invoke(this, args);
-            return args.HideInfoWindow;
         }
     }
 
     public class PinClickedEventArgs : EventArgs
     {
-        public bool HideInfoWindow { get; set; }
     }
 }
