@@ -484,21 +484,16 @@ namespace AndroidDevice
         }
 
         /// <summary>
-        /// A list's header, footer or empty view: a view (bound to the list's BindingContext, as
-        /// the renderer binds it) or a text.
+        /// A list's header, footer or empty view: a view, bound to the list's BindingContext, as
+        /// the renderer binds it.
         /// </summary>
         private void WalkSupplement(ItemsView list, object supplement, int depth)
         {
-            switch (supplement)
+            if (supplement is View view)
             {
-                case View view:
-                    if (!ReferenceEquals(view.BindingContext, list.BindingContext))
-                        BindableObject.SetInheritedBindingContext(view, list.BindingContext);
-                    Walk(view, depth, null, false);
-                    break;
-                case string text when !string.IsNullOrWhiteSpace(text):
-                    Add(new ScreenControl(ControlKind.Label, text, list), depth);
-                    break;
+                if (!ReferenceEquals(view.BindingContext, list.BindingContext))
+                    BindableObject.SetInheritedBindingContext(view, list.BindingContext);
+                Walk(view, depth, null, false);
             }
         }
 
