@@ -171,6 +171,8 @@ namespace AndroidDevice
         private void Attach()
         {
             RxApp.MainThreadScheduler = new SynchronizationContextScheduler(_looper, true);
+            // Under a test runner ReactiveUI keeps this per thread; the app reads it on its main thread.
+            _looper.Invoke(() => RxApp.MainThreadScheduler = new SynchronizationContextScheduler(_looper, true));
             RxApp.DefaultExceptionHandler = Observer.Create<Exception>(Crash);
 
             AppPlatform.OverlayPages = () => PopupNavigation.Instance.PopupStack;

@@ -150,6 +150,13 @@ namespace alvaza.Tests
             Assert.Equal(("Loves maps", "5'", "10\"", "Female", "Bi"),
                 (kept.About, kept.HeightFeet, kept.HeightInches, kept.Gender, kept.Orientation));
             Assert.Equal("Ann", kept.FirstName);
+
+            // The modal steps have one close button, also after coming back to a step.
+            Phone.Back();
+            Phone.WaitUntil(screen => screen.Page is RegisterPersonalInfoPage);
+            Assert.Single(Phone.Screen.Controls, c => c.Kind == ControlKind.ToolbarItem && c.Label == "Close Modal");
+            Phone.Tap("Close Modal");
+            Phone.WaitUntil(screen => screen.Page is RegisterPage);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using AndroidDevice;
 using alvaza.Helpers;
 using alvaza.Models;
+using alvaza.Pages;
 using Firebase.Server;
 using Plugin.CloudFirestore;
 using Plugin.FirebasePushNotification;
@@ -239,6 +240,20 @@ namespace alvaza.Tests
             Assert.StartsWith("free tonight? / ", Assert.Single(Items()));
             Assert.Equal(2, Phone.OnMainThread(() => Phone.ShownPage.Navigation.NavigationStack.Count));
             Assert.Contains(Phone.Screen.Controls, c => c.Kind == ControlKind.Tab && c.Label == "Messages" && c.IsSelected);
+
+            // From someone whose account is gone since: an alert, and the chat closes.
+            Phone.Back();
+            Phone.WaitUntil(screen => screen.Page is MessagesPage);
+            var zed = CreateUser(NewEmail("zed"), "Zed", "Male");
+            Send(zed, myUid, "bye");
+            Call(zed, FirebaseConstants.Functions.ArchiveAccount, new Dictionary<string, object>());
+            var crashes = new List<string>();
+            Phone.Output += line => { if (line.StartsWith("!!")) crashes.Add(line); };
+            Phone.OpenNotification();
+            Assert.Equal("User no longer exists.", Phone.WaitForDialog().Message);
+            Phone.Answer("Ok");
+            Phone.WaitUntil(screen => screen.Page is MessagesPage);
+            Assert.Empty(crashes);
         }
 
         // ------------------------------------------------------------------ rules: the list's sort, search and blocked rooms

@@ -36,14 +36,21 @@ namespace alvaza.Tests
             Assert.Equal(new[] { "Bob" }, Names(ControlKind.Item));
             Assert.NotNull(Document("userLocation", uid));
 
+            // The list is filled on the main thread, as its view needs.
+            var offMainThread = new List<bool>();
+            Phone.OnMainThread(() => ((DashboardPageModel)Phone.ShownPage.BindingContext).Users.CollectionChanged +=
+                (sender, e) => offMainThread.Add(Xamarin.Forms.Device.IsInvokeRequired));
             Phone.Set("comfort zone", "20");
             Phone.WaitFor("No more users within 20 miles");
             Assert.Equal(new[] { "Bob", "Carl" }, Names(ControlKind.Item));
+            Assert.Equal(new[] { false }, offMainThread.Distinct());
 
             CreateUser(NewEmail("dan"), "Dan", "Male", latitude: lat, longitude: lon + 0.01);
             Phone.Refresh();
             Phone.WaitFor("Dan");
-            Assert.Equal(new[] { "Bob", "Carl", "Dan" }, Names(ControlKind.Item));
+            // Nearest first.
+            Assert.Equal(new[] { "Dan", "Bob", "Carl" }, Phone.Screen.Controls.Where(c => c.Kind == ControlKind.Item)
+                .Select(c => c.Label.Split(',')[0].Trim()));
 
             Phone.Tap("Bob");
             Phone.WaitFor("About Bob");
@@ -93,6 +100,13 @@ namespace alvaza.Tests
             Phone.WaitUntil(screen => !screen.Contains("Loading Users...") && Names(ControlKind.Pin).Length == 3);
             Assert.Equal(new[] { "Bob", "Dan", "Eve" }, Names(ControlKind.Pin));
 
+            // The pins are set on the main thread, as the map needs.
+            var offMainThread = new List<bool>();
+            Phone.OnMainThread(() => ((MapPageModel)Phone.ShownPage.BindingContext).PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(MapPageModel.MapPins))
+                    offMainThread.Add(Xamarin.Forms.Device.IsInvokeRequired);
+            });
             Phone.Tap("filter");
             Phone.Tap("Show me on the map");
             Phone.WaitFor("(Not showing on map)");
@@ -101,6 +115,7 @@ namespace alvaza.Tests
             Phone.Tap("Close");
             Phone.WaitUntil(screen => Names(ControlKind.Pin).Length == 4);
             Assert.Equal(new[] { "Bob", "Carl", "Dan", "Eve" }, Names(ControlKind.Pin));
+            Assert.Equal(new[] { false }, offMainThread.Distinct());
 
             Phone.SwitchTab("Dashboard");
             Phone.SwitchTab("Map");

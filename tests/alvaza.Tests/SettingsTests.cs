@@ -324,11 +324,10 @@ namespace alvaza.Tests
         // ------------------------------------------------------------------ rules
 
         /// <summary>
-        /// HasChanges counts any gender or orientation other than the "no answer" entries
-        /// (Gender, Orientation) as a change; those entries are sent as "".
+        /// HasChanges counts a gender or orientation other than the profile's as a change; the
+        /// "no answer" entries (Gender, Orientation) are sent as "".
         /// </summary>
         [Theory]
-        [InlineData("Gender", "Orientation", null, "Female", "Straight", "About Sam")]
         [InlineData("Gender", "Orientation", "New about", "", "", "New about")]
         [InlineData("Gender", "Bi", null, "", "Bi", "About Sam")]
         [InlineData("Male", "Orientation", null, "Male", "", "About Sam")]

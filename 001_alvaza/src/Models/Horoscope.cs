@@ -130,13 +130,13 @@ namespace alvaza.Models
 
         /// <summary>
         /// Horoscopes with the same Name are equal, so a sign can be found in a list by name alone.
-        /// When the names differ, the reference check that follows can never succeed, because the
-        /// same object always has the same Name.
+        /// When the names differ, or obj is null or no Horoscope, the reference check that follows
+        /// returns false, because the same object always has the same Name.
         /// </summary>
         public override bool Equals(object obj)
         {
-            var item = (Horoscope) obj;
-            if (Name == item.Name)
+            var item = obj as Horoscope;
+            if (item != null && Name == item.Name)
             {
                 return true;
             }

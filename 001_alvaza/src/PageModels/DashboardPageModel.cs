@@ -203,10 +203,12 @@ namespace alvaza.PageModels
             UserSelectedCommand = ReactiveCommand.CreateFromTask<UserSmallAndLocation>(HandleUserSelected);
             
             // Waits for the radius to rest for half a second before loading, so dragging a slider
-            // fires one search rather than one per step. WhenAnyValue also emits the starting
-            // value of 5, which triggers the first load.
+            // fires one search rather than one per step; the load then runs on the main thread,
+            // since it fills the bound list. WhenAnyValue also emits the starting value of 5,
+            // which triggers the first load.
             this.WhenAnyValue(pm => pm.DisplayedRadiusInMiles)
                 .Throttle(TimeSpan.FromSeconds(0.5))
+                .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(LoadUsersByRadius);
         }
 

@@ -119,12 +119,12 @@ namespace alvaza.PageModels
             // during construction with the stored preference.
             this.WhenAnyValue(pm => pm.FilterViewModel.LocationEnabled).Subscribe(HandleLocationEnabledChanged);
             // The half-second throttle turns a burst of distance changes into one map move using
-            // the last value.
-            this.WhenAnyValue(pm => pm.FilterViewModel.Distance).Throttle(TimeSpan.FromSeconds(.5)).Subscribe(HandleDistanceChanged);
+            // the last value, made on the main thread as the map is bound to it.
+            this.WhenAnyValue(pm => pm.FilterViewModel.Distance).Throttle(TimeSpan.FromSeconds(.5)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(HandleDistanceChanged);
             this.WhenAny(pm => pm.FilterViewModel.Horoscopes.SelectedHoroscopes, pm => pm.FilterViewModel.GenderAndOrientationFilters.SelectedGenderAndOrientation, HandleMapFiltersChanged).Subscribe();
             // Region changes are throttled the same way, so a pan or zoom triggers at most one
-            // fetch once it settles for half a second.
-            this.WhenAnyValue(pm => pm.VisibleRegion).Throttle(TimeSpan.FromSeconds(.5)).Subscribe(AddUsersInRadius);
+            // fetch once it settles for half a second, then runs on the main thread with the pins.
+            this.WhenAnyValue(pm => pm.VisibleRegion).Throttle(TimeSpan.FromSeconds(.5)).ObserveOn(RxApp.MainThreadScheduler).Subscribe(AddUsersInRadius);
         }
 
         public override async void Init(object initData)
@@ -174,7 +174,8 @@ namespace alvaza.PageModels
 
             CurrentLocation = await LocationService.GetLocation();
 
-            if (CurrentLocation == null)
+            // Without a location, or before the map has shown a region, there is nothing to fetch.
+            if (CurrentLocation == null || VisibleRegion == null)
             {
                 IsRefreshing = false;
                 return;

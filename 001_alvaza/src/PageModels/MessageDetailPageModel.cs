@@ -193,6 +193,7 @@ namespace alvaza.PageModels
                     {
                         await DisplayErrorAlert("User no longer exists.");
                         await CoreMethods.PopPageModel(false, true);
+                        return;
                     }
                 }
 

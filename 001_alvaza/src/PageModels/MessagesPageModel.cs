@@ -458,14 +458,21 @@ namespace alvaza.PageModels
                 _blockedChatrooms.AddRange(loadedItems);
                 // New items are appended to the end as returned. They are not re-sorted and not
                 // filtered by the current SearchText, so after paging the list can be out of the
-                // chosen order or include non-matching rows until the next search or sort.
-                Chatrooms.AddRange(loadedItems);
+                // chosen order or include non-matching rows until the next search or sort. A page
+                // that arrives after the sort option changed is shown only by the next rebuild.
+                if (SelectedSortOption == "Blocked")
+                {
+                    Chatrooms.AddRange(loadedItems);
+                }
             }
             else
             {
                 var loadedItems = new List<Chatroom>(await MessageService.GetMoreChatrooms());
                 _chatrooms.AddRange(loadedItems);
-                Chatrooms.AddRange(loadedItems);
+                if (SelectedSortOption != "Blocked")
+                {
+                    Chatrooms.AddRange(loadedItems);
+                }
             }
 
             IsLoadingMoreItems = false;

@@ -209,9 +209,15 @@ namespace alvaza.PageModels
             UserService = userService;
             MessageService = messageService;
 
-            // Profile is read when the command runs, so using this command before Init has loaded
-            // a profile throws.
-            SocialMediaCommand = ReactiveCommand.CreateFromTask<string>(async (type) => await Profile.SocialAccounts.DisplayProfile(type));
+            // Profile is read when the command runs; before Init has loaded a profile the command
+            // does nothing.
+            SocialMediaCommand = ReactiveCommand.CreateFromTask<string>(async (type) =>
+            {
+                if (Profile != null)
+                {
+                    await Profile.SocialAccounts.DisplayProfile(type);
+                }
+            });
 
             SendMessageCommand = ReactiveCommand.CreateFromTask(async () => await CoreMethods.PushPageModel<MessageDetailPageModel>(Profile, animate: true));
 

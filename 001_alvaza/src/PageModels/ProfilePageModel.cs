@@ -60,7 +60,11 @@ namespace alvaza.PageModels
             SocialMediaCommand = ReactiveCommand.CreateFromTask<string>(async (string type) =>
             {
                 // Profile is null until the first load in ViewIsAppearing finishes, so a tap
-                // before then throws here.
+                // before then does nothing.
+                if (Profile == null)
+                {
+                    return;
+                }
                 await Profile.SocialAccounts.DisplayProfile(type);
             });
             PhotoSelectedCommand = ReactiveCommand.CreateFromTask<string>(HandlePhotoSelected);

@@ -1,3 +1,4 @@
+using System.Linq;
 using FreshMvvm;
 using alvaza.Helpers;
 using Xamarin.Forms;
@@ -29,9 +30,8 @@ namespace alvaza.Pages
             if (pageModel == null)
                 return;
 
-		     	// The close button is only added to modal pages with a previous stack and more
-		     	// than two toolbar items.
-		     	if (pageModel.IsModalAndHasPreviousNavigationStack() && ToolbarItems.Count > 2)
+		     	// Modal pages with a previous stack get the close button once.
+		     	if (pageModel.IsModalAndHasPreviousNavigationStack() && !ToolbarItems.Any(item => item.Text == "Close Modal"))
 		     	{
                 var closeButton = new ToolbarItem("Close Modal", "", () => {
                     pageModel.CoreMethods.PopModalNavigationService();

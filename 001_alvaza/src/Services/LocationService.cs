@@ -239,8 +239,8 @@ namespace alvaza.Services
                             Location = new Position(lat, lng)
                         });
                     }
-                    // Unlike GetAllUsers, this sorts farthest first, for example 3 km before 1 km.
-                    return usersWithLocation.OrderByDescending(u => Location.CalculateDistance(location.Latitude, location.Longitude, u.Location.Latitude, u.Location.Longitude, DistanceUnits.Kilometers)).ToList();
+                    // Like GetAllUsers, this sorts nearest first, for example 1 km before 3 km.
+                    return usersWithLocation.OrderBy(u => Location.CalculateDistance(location.Latitude, location.Longitude, u.Location.Latitude, u.Location.Longitude, DistanceUnits.Kilometers)).ToList();
                 }
             }
             catch (Exception ex)

@@ -32,9 +32,8 @@ namespace alvaza.Services
         }
 
         /// <summary>
-        /// async void: callers cannot await it, and exceptions from GetTokenAsync are not caught
-        /// here. The cached token is sent first, then whatever GetTokenAsync returns, which can
-        /// mean two calls with the same token.
+        /// async void: callers cannot await it. The cached token is sent first, then whatever
+        /// GetTokenAsync returns, which can mean two calls with the same token.
         /// </summary>
         public async void RegisterForPushNotifications()
         {
@@ -46,8 +45,15 @@ namespace alvaza.Services
                 await UpdatePushNotificationToken(token);
             }
             
-            var updatedToken = await CrossFirebasePushNotification.Current.GetTokenAsync();
-            await UpdatePushNotificationToken(updatedToken);
+            try
+            {
+                var updatedToken = await CrossFirebasePushNotification.Current.GetTokenAsync();
+                await UpdatePushNotificationToken(updatedToken);
+            }
+            catch (Exception)
+            {
+                // No token to be had now, offline for example; OnTokenRefresh sends it later.
+            }
         }
 
         public async Task UnregisterForPushNotifications()

@@ -110,7 +110,7 @@ namespace alvaza.PageModels.Settings
 
         /// <summary>
         /// async void, so base Init returns before the profile has loaded; until then
-        /// OriginalProfile is null and HasChanges would throw if Update ran.
+        /// OriginalProfile is null and Update does nothing.
         /// </summary>
         public override async void Init(object initData)
         {
@@ -134,6 +134,11 @@ namespace alvaza.PageModels.Settings
 
         async Task UpdateProfile()
         {
+            if (OriginalProfile == null)
+            {
+                return;
+            }
+
             // Saving with nothing changed closes the page without calling the service.
             if(!HasChanges())
             {
@@ -141,15 +146,12 @@ namespace alvaza.PageModels.Settings
                 return;
             }
 
-            // newUser is the same object as OriginalProfile, so the assignments below also change
-            // OriginalProfile; if the request fails and the user saves again, HasChanges compares
-            // against the edited values.
-            UserProfile newUser = OriginalProfile;
-            newUser.About = About;
-            newUser.HeightFeet = SelectedFeet;
-            newUser.HeightInches = SelectedInches;
-            
-            NewUserRequest request = newUser.ToUpdateRequest();
+            // The edits go into the request only, so OriginalProfile keeps the saved values and a
+            // failed request can be saved again.
+            NewUserRequest request = OriginalProfile.ToUpdateRequest();
+            request.About = About;
+            request.HeightFeet = SelectedFeet;
+            request.HeightInches = SelectedInches;
 
             // The first orientation entry counts as no choice and is sent as an empty string, so
             // the service receives a blank value instead of the entry text.
@@ -191,11 +193,9 @@ namespace alvaza.PageModels.Settings
 
         bool HasChanges()
         {
-            // Orientation and Gender are compared with the literal texts "Orientation" and
-            // "Gender", not with the profile values, so any other value, null included, counts as
-            // a change.
-            if (Orientation != "Orientation" ||
-                Gender != "Gender" ||
+            // Orientation and Gender are compared with the profile's values as Init shows them.
+            if (Orientation != OriginalProfile.Orientation?.ToString() ||
+                Gender != OriginalProfile.Gender?.ToString() ||
                 About != OriginalProfile.About ||
                 SelectedFeet != OriginalProfile.HeightFeet ||
                 SelectedInches != OriginalProfile.HeightInches)
