@@ -170,9 +170,10 @@ namespace AndroidDevice
 
         private void Attach()
         {
-            RxApp.MainThreadScheduler = new SynchronizationContextScheduler(_looper, true);
+            var mainThreadScheduler = new SynchronizationContextScheduler(_looper, true);
+            RxApp.MainThreadScheduler = mainThreadScheduler;
             // Under a test runner ReactiveUI keeps this per thread; the app reads it on its main thread.
-            _looper.Invoke(() => RxApp.MainThreadScheduler = new SynchronizationContextScheduler(_looper, true));
+            _looper.Invoke(() => RxApp.MainThreadScheduler = mainThreadScheduler);
             RxApp.DefaultExceptionHandler = Observer.Create<Exception>(Crash);
 
             AppPlatform.OverlayPages = () => PopupNavigation.Instance.PopupStack;

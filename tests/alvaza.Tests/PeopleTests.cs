@@ -49,8 +49,7 @@ namespace alvaza.Tests
             Phone.Refresh();
             Phone.WaitFor("Dan");
             // Nearest first.
-            Assert.Equal(new[] { "Dan", "Bob", "Carl" }, Phone.Screen.Controls.Where(c => c.Kind == ControlKind.Item)
-                .Select(c => c.Label.Split(',')[0].Trim()));
+            Assert.Equal(new[] { "Dan", "Bob", "Carl" }, ShownNames(ControlKind.Item));
 
             Phone.Tap("Bob");
             Phone.WaitFor("About Bob");
@@ -367,10 +366,15 @@ namespace alvaza.Tests
         }
 
         /// <summary>
-        /// The first names of the shown list items or map pins ("Bob, 31 / Paris" gives Bob), sorted.
+        /// The first names of the shown list items or map pins ("Bob, 31 / Paris" gives Bob), in screen order.
         /// </summary>
-        private string[] Names(ControlKind kind) => Phone.Screen.Controls.Where(c => c.Kind == kind)
-            .Select(c => c.Label.Split(',')[0].Trim()).OrderBy(name => name, StringComparer.Ordinal).ToArray();
+        private string[] ShownNames(ControlKind kind) => Phone.Screen.Controls.Where(c => c.Kind == kind)
+            .Select(c => c.Label.Split(',')[0].Trim()).ToArray();
+
+        /// <summary>
+        /// The same names, sorted.
+        /// </summary>
+        private string[] Names(ControlKind kind) => ShownNames(kind).OrderBy(name => name, StringComparer.Ordinal).ToArray();
 
         private string ShownPhoto()
         {
