@@ -206,13 +206,13 @@ namespace alvaza.PageModels
 
             var pins = users.Select(u => u.ToMapPin(CoreMethods));
 
-            foreach (var user in pins)
+            foreach (var newPin in pins)
             {
                 // AllPins keeps one pin per UserId, so a user returned by more than one fetch is
                 // added only once and the first pin kept wins.
-                if (AllPins.Where(pin => pin.User.UserId == user.User.UserId).Any()) { continue; }
+                if (AllPins.Where(pin => pin.User.UserId == newPin.User.UserId).Any()) { continue; }
 
-                AllPins.Add(user);
+                AllPins.Add(newPin);
             }
 
             // Every fetch rebuilds MapPins from the whole AllPins list with the current filters,
@@ -256,7 +256,7 @@ namespace alvaza.PageModels
 
         List<CustomMapPin> GetFilteredUsers(List<Horoscope> horoscopes, List<GenderAndOrientationFilters> genderAndOrientation)
         {
-            var tempList = new List<CustomMapPin>();
+            var genderFilteredPins = new List<CustomMapPin>();
             // An empty or null selection, or one holding AllGenders, keeps every gender; otherwise
             // only Male and Female matches are kept.
             if (genderAndOrientation != null && genderAndOrientation.Any() == true && !genderAndOrientation.Contains(GenderAndOrientationFilters.AllGenders))
@@ -264,51 +264,51 @@ namespace alvaza.PageModels
                 if (genderAndOrientation.Contains(GenderAndOrientationFilters.Male))
                 {
                     var newPins = AllPins.Where(pin => pin.User.Gender == Gender.Male);
-                    tempList.AddRange(newPins);
+                    genderFilteredPins.AddRange(newPins);
                 }
 
                 if (genderAndOrientation.Contains(GenderAndOrientationFilters.Female))
                 {
                     var newPins = AllPins.Where(pin => pin.User.Gender == Gender.Female);
-                    tempList.AddRange(newPins);
+                    genderFilteredPins.AddRange(newPins);
                 }
             }
             else
             {
-                tempList.AddRange(AllPins);
+                genderFilteredPins.AddRange(AllPins);
             }
 
-            var genderSortedList = new List<CustomMapPin>();
+            var orientationFilteredPins = new List<CustomMapPin>();
             // The same rule applies to orientation with AllOrientations; a pin matches at most one
             // orientation, so no pin is added twice.
             if (genderAndOrientation != null && genderAndOrientation.Any() == true && !genderAndOrientation.Contains(GenderAndOrientationFilters.AllOrientations))
             {
                 if (genderAndOrientation.Contains(GenderAndOrientationFilters.Gay))
                 {
-                    var newPins = tempList.Where(pin => pin.User.Orientation == Orientation.Gay);
-                    genderSortedList.AddRange(newPins);
+                    var newPins = genderFilteredPins.Where(pin => pin.User.Orientation == Orientation.Gay);
+                    orientationFilteredPins.AddRange(newPins);
                 }
 
                 if (genderAndOrientation.Contains(GenderAndOrientationFilters.Straight))
                 {
-                    var newPins = tempList.Where(pin => pin.User.Orientation == Orientation.Straight);
-                    genderSortedList.AddRange(newPins);
+                    var newPins = genderFilteredPins.Where(pin => pin.User.Orientation == Orientation.Straight);
+                    orientationFilteredPins.AddRange(newPins);
                 }
 
                 if (genderAndOrientation.Contains(GenderAndOrientationFilters.Bi))
                 {
-                    var newPins = tempList.Where(pin => pin.User.Orientation == Orientation.Bi);
-                    genderSortedList.AddRange(newPins);
+                    var newPins = genderFilteredPins.Where(pin => pin.User.Orientation == Orientation.Bi);
+                    orientationFilteredPins.AddRange(newPins);
                 }
             }
             else
             {
-                genderSortedList.AddRange(tempList);
+                orientationFilteredPins.AddRange(genderFilteredPins);
             }
 
             // Unlike the other filters, an empty horoscope list matches nobody and leaves the map
             // empty.
-            return genderSortedList.Where(pin => horoscopes.Contains(pin.User.Horoscope)).ToList();
+            return orientationFilteredPins.Where(pin => horoscopes.Contains(pin.User.Horoscope)).ToList();
         }
 
         bool HandleMapFiltersChanged(IObservedChange<MapPageModel, List<Horoscope>> selectedHoroscopes, IObservedChange<MapPageModel, List<GenderAndOrientationFilters>> selectedGenderAndOrientation)

@@ -259,7 +259,7 @@ namespace alvaza.PageModels
         {
             get
             {
-                return _messages;
+                return _shownChatrooms;
             }
             set
             {
@@ -268,7 +268,7 @@ namespace alvaza.PageModels
                 {
                     return;
                 }
-                _messages = value;
+                _shownChatrooms = value;
                 RaisePropertyChanged();
             }
         }
@@ -364,7 +364,7 @@ namespace alvaza.PageModels
         bool _isLoading;
         bool _isLoadingMoreItems;
 
-        ObservableCollection<Chatroom> _messages = new ObservableCollection<Chatroom>();
+        ObservableCollection<Chatroom> _shownChatrooms = new ObservableCollection<Chatroom>();
 
         Chatroom _selectedItem;
 
@@ -584,8 +584,8 @@ namespace alvaza.PageModels
                     }
                 }
 
-                var value = await CoreMethods.DisplayAlert("You have blocked this user", "Would you like to unblock this user?", "Yes", "No");
-                if (!value)
+                var confirmed = await CoreMethods.DisplayAlert("You have blocked this user", "Would you like to unblock this user?", "Yes", "No");
+                if (!confirmed)
                 {
                     return;
                 }
@@ -626,7 +626,7 @@ namespace alvaza.PageModels
         /// </summary>
         private async Task Report(Chatroom chatroom)
         {
-            var reportingService = FreshMvvm.FreshIOC.Container.Resolve<ReportingService>();
+            var reportingService = FreshIOC.Container.Resolve<ReportingService>();
             await reportingService.SubmitUserReport(chatroom.OtherUser.UserId, chatroom.Id);
         }
 
@@ -636,9 +636,9 @@ namespace alvaza.PageModels
         /// </summary>
         private async Task Block(Chatroom chatroom)
         {
-            var value = await CoreMethods.DisplayAlert("Are you sure?", "Are you sure you want to block this user", "Yes", "Cancel");
+            var confirmed = await CoreMethods.DisplayAlert("Are you sure?", "Are you sure you want to block this user", "Yes", "Cancel");
 
-            if (!value)
+            if (!confirmed)
             {
                 return;
             }

@@ -147,8 +147,7 @@ namespace alvaza.PageModels
         {
             get
             {
-                // The field name does not match its content. It holds the whole UserProfile.
-                return _socialMediaItems;
+                return _profile;
             }
             set
             {
@@ -157,7 +156,7 @@ namespace alvaza.PageModels
                 {
                     return;
                 }
-                _socialMediaItems = value;
+                _profile = value;
                 RaisePropertyChanged();
             }
         }
@@ -195,7 +194,7 @@ namespace alvaza.PageModels
         ReactiveCommand<string, Unit> _photoSelectedCommand;
 
         string _selectedItem;
-        UserProfile _socialMediaItems;
+        UserProfile _profile;
 
         bool isUserBlocked = false;
         #endregion
@@ -239,13 +238,11 @@ namespace alvaza.PageModels
             // Profile null and closes the page below.
             if (initData is UserSmall user)
             {
-                var profile = await UserService.GetUserProfile(user.UserId);
-                this.Profile = profile;
+                this.Profile = await UserService.GetUserProfile(user.UserId);
             }
             else if (initData is UserSmallAndLocation andLocation)
             {
-                var profile = await UserService.GetUserProfile(andLocation.User.UserId);
-                this.Profile = profile;
+                this.Profile = await UserService.GetUserProfile(andLocation.User.UserId);
             }
 
             // Covers both unrecognised init data and a profile lookup that returned null.
@@ -294,9 +291,9 @@ namespace alvaza.PageModels
             }
             else
             {
-                var value = await CoreMethods.DisplayAlert("Confirm Block", "Are you sure that you want to block this user", "Yes", "No");
+                var confirmed = await CoreMethods.DisplayAlert("Confirm Block", "Are you sure that you want to block this user", "Yes", "No");
 
-                if (!value)
+                if (!confirmed)
                     return;
 
                 await ShowLoading("Blocking User...");
@@ -318,7 +315,7 @@ namespace alvaza.PageModels
 
         async Task ReportUser()
         {
-            var reportingService = FreshMvvm.FreshIOC.Container.Resolve<ReportingService>();
+            var reportingService = FreshIOC.Container.Resolve<ReportingService>();
             // Passes null for the room because this screen is not tied to a chatroom.
             await reportingService.SubmitUserReport(Profile.UserId, null);
         }
