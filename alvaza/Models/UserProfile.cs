@@ -183,7 +183,7 @@ namespace alvaza.Models
         /// </summary>
         public NewUserRequest ToUpdateRequest()
         {
-            var request = new NewUserRequest()
+            return new NewUserRequest()
             {
                 Avatar = Avatar,
                 About = About,
@@ -201,8 +201,6 @@ namespace alvaza.Models
                 Gender = Gender.HasValue ? Gender.Value.ToString() : "",
                 Orientation = Orientation.HasValue ? Orientation.Value.ToString() : "",
             };
-            
-            return request;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace alvaza.Models
         /// </summary>
         public CustomMapPin ToMapPin(IPageModelCoreMethods coreMethods)
         {
-            CustomMapPin mapPin = new CustomMapPin
+            return new CustomMapPin
             {
                 User = User,
                 Position = Location,
@@ -55,7 +55,6 @@ namespace alvaza.Models
                     await coreMethods.PushPageModel<OtherProfilePageModel>(this);
                 })
             };
-            return mapPin;
         }
 
         protected void OnPropertyChanged([CallerMemberName] string propertyName = null)

@@ -122,7 +122,7 @@ namespace alvaza.PageModels
             set
             {
                 // An ordinal comparison means only an exact text change raises a notification.
-                if (string.Equals(_newMessageText, value, System.StringComparison.Ordinal))
+                if (string.Equals(_newMessageText, value, StringComparison.Ordinal))
                     return;
                 _newMessageText = value;
                 this.RaisePropertyChanged();
@@ -354,7 +354,7 @@ namespace alvaza.PageModels
                 Id = "",
                 Message = NewMessageText.Trim(),
                 Sender = SelfProfile.UserId,
-                Sent = System.DateTime.Now
+                Sent = DateTime.Now
             };
 
             // The message appears at once and is removed again if the server rejects it.

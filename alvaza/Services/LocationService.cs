@@ -28,7 +28,7 @@ namespace alvaza.Services
         {
             _functions = DependencyService.Get<IFirebaseFunctions>();
             UserService = userService;
-            _firestore = Plugin.CloudFirestore.CrossCloudFirestore.Current.Instance;
+            _firestore = CrossCloudFirestore.Current.Instance;
             _userLocation = _firestore.Collection(FirebaseConstants.Firestore.UserLocationCollection);
         }
 
@@ -103,12 +103,12 @@ namespace alvaza.Services
             {
                 var updateLocation = await _functions.CallFunction(FirebaseConstants.Functions.UpdateLocation, request);
 
-                if (updateLocation.ContainsKey(alvaza.Helpers.FirebaseConstants.Success))
+                if (updateLocation.ContainsKey(FirebaseConstants.Success))
                 {
                     return ServiceResponse<string>.FromSuccess(FirebaseConstants.Success);
                 }
 
-                return ServiceResponse<string>.FromError(alvaza.Helpers.FirebaseConstants.DefaultErrorMessage);
+                return ServiceResponse<string>.FromError(FirebaseConstants.DefaultErrorMessage);
             }
             catch (Exception ex)
             {
@@ -128,12 +128,12 @@ namespace alvaza.Services
                 // caller.
                 var deleteLocation = await _functions.CallFunction(FirebaseConstants.Functions.DeleteLocation, new LocationRequest());
 
-                if (deleteLocation.ContainsKey(alvaza.Helpers.FirebaseConstants.Success))
+                if (deleteLocation.ContainsKey(FirebaseConstants.Success))
                 {
                     return ServiceResponse<string>.FromSuccess(FirebaseConstants.Success);
                 }
 
-                return ServiceResponse<string>.FromError(alvaza.Helpers.FirebaseConstants.DefaultErrorMessage);
+                return ServiceResponse<string>.FromError(FirebaseConstants.DefaultErrorMessage);
             }
             catch (Exception ex)
             {
@@ -213,7 +213,7 @@ namespace alvaza.Services
 
                 var nearbyUsers = await _functions.CallFunction(FirebaseConstants.Functions.GetNearbyUsers, parameters);
 
-                if (nearbyUsers.ContainsKey(alvaza.Helpers.FirebaseConstants.Success))
+                if (nearbyUsers.ContainsKey(FirebaseConstants.Success))
                 {
                     var users = nearbyUsers["objects"] as List<object>;
                     // Each item must be a dictionary with double lat and long and a string uid, or
@@ -243,7 +243,7 @@ namespace alvaza.Services
                     return usersWithLocation.OrderBy(u => Location.CalculateDistance(location.Latitude, location.Longitude, u.Location.Latitude, u.Location.Longitude, DistanceUnits.Kilometers)).ToList();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 

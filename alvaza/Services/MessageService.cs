@@ -425,7 +425,7 @@ namespace alvaza.Services
             LastChatMessageSnapshotReceived = roomQueryResult.Documents.FirstOrDefault();
 
             // The Select is lazy; messages are built when the caller enumerates the result.
-            return roomQueryResult.Documents.Select(m => ChatMessage.FromFirebaseData(m,UserService.UserId));;
+            return roomQueryResult.Documents.Select(m => ChatMessage.FromFirebaseData(m,UserService.UserId));
         }
         
         public async Task<IEnumerable<ChatMessage>> GetRecentMessagesWithUser(string otherUserId)

@@ -90,11 +90,11 @@ Chatroom Id (optional): {chatroomId}
                 // open.
                 await Email.ComposeAsync(message);
             }
-            catch (FeatureNotSupportedException fbnsEx)
+            catch (FeatureNotSupportedException)
             {
                 // Email is not supported on this device
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Some other exception occurred
             }

@@ -105,8 +105,7 @@ namespace alvaza.Services {
                 }
                 return null;
             }
-            var user = UserSmall.FromFirebaseData(result);
-            return user;
+            return UserSmall.FromFirebaseData(result);
         }
         
         /// <summary>
@@ -129,8 +128,7 @@ namespace alvaza.Services {
                 }
                 return null;
             }
-            var user = UserProfile.FromFirebaseData(result);
-            return user;
+            return UserProfile.FromFirebaseData(result);
         }
     }
 }
