@@ -14,7 +14,7 @@ namespace alvaza.Helpers
         /// Firebase refuses passwords shorter than this.
         /// </summary>
         const int MinimumPasswordLength = 6;
-        const int MinimumAge = 18;
+        public const int MinimumAge = 18;
 
         static readonly Regex EmailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 

@@ -35,7 +35,7 @@ namespace alvaza.PageModels.LoginAndRegistration
         /// Defaults the picker to exactly 18 years before today, so the form opens on the youngest
         /// birthdate that date alone would yield.
         /// </summary>
-        DateTime birthdate = DateTime.Now.Date.AddYears(-18);
+        DateTime birthdate = DateTime.Now.Date.AddYears(-Validators.MinimumAge);
         string city;
         bool hasAgreedToLegal;
 
