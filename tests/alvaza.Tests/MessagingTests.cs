@@ -14,13 +14,13 @@ using Xunit;
 namespace alvaza.Tests
 {
     /// <summary>
-    /// The chat list, a chat and push notifications (jobs 12, 13, 23), then the rules they rest on.
+    /// The chat list, a chat and push notifications, then the rules they rest on.
     /// </summary>
     public class MessagingTests : PhoneTest
     {
         private const string Tip = "You can block users by hitting the info button in the top right.";
 
-        // ------------------------------------------------------------------ job 12: messages list
+        // ------------------------------------------------------------------ messages list
 
         [Fact]
         public void MessagesTab_ListsChats_ReportsBlocksAndUnblocks()
@@ -77,7 +77,7 @@ namespace alvaza.Tests
             Assert.Equal(27, Items().Length);
         }
 
-        // ------------------------------------------------------------------ job 13: chat
+        // ------------------------------------------------------------------ chat
 
         [Fact]
         public void Chat_ShowsTheMessages_FillsQuickTexts_AndSends()
@@ -203,7 +203,7 @@ namespace alvaza.Tests
             Assert.Single(Messages(room));
         }
 
-        // ------------------------------------------------------------------ job 23: push notifications
+        // ------------------------------------------------------------------ push notifications
 
         [Fact]
         public void PushToken_IsRegisteredAfterSignIn_AndClearedAtSignOut()

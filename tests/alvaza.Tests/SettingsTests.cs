@@ -108,7 +108,7 @@ namespace alvaza.Tests
             }
         }
 
-        // ------------------------------------------------------------------ job 16: settings
+        // ------------------------------------------------------------------ settings
 
         [Fact]
         public void SettingsRows_OpenTheEditMenuAlertsAndOutsidePages()
@@ -176,7 +176,7 @@ namespace alvaza.Tests
                 CrossFirebaseAuth.Current.Instance.SignInWithEmailAndPasswordAsync(_email, Password).GetAwaiter().GetResult());
         }
 
-        // ------------------------------------------------------------------ jobs 17-20: edit pages
+        // ------------------------------------------------------------------ edit pages
 
         [Fact]
         public void EditBasicInfo_SavesNewAvatarNamesBirthdateAndCity()
@@ -267,7 +267,7 @@ namespace alvaza.Tests
             Assert.False(ProfileShows("instagram"));
         }
 
-        // ------------------------------------------------------------------ job 21: change password
+        // ------------------------------------------------------------------ change password
 
         [Fact]
         public void ChangePassword_WrongCurrentPasswordIsRefused_ThenTheRightOneChangesIt()
@@ -294,7 +294,7 @@ namespace alvaza.Tests
             Assert.False(PasswordIs(Password));
         }
 
-        // ------------------------------------------------------------------ job 22: edit photos
+        // ------------------------------------------------------------------ edit photos
 
         [Fact]
         public void EditPhotos_AddsAPhotoAndDeletesTheSelectedOneAfterConfirming()
